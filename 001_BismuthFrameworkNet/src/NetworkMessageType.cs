@@ -1,0 +1,11 @@
+namespace Bismuth.Framework.Net
+{
+    /// <summary>
+    /// Whether a message belongs to an established connection.
+    /// </summary>
+    public enum NetworkMessageType
+    {
+        Unconnected,
+        Connected,
+    }
+}
