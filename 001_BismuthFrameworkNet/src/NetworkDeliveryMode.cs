@@ -6,6 +6,7 @@ namespace Bismuth.Framework.Net
     public enum NetworkDeliveryMode
     {
         Unreliable,
-        Reliable
+        Reliable,
+        ReliableOrdered
     }
 }

@@ -1,11 +1,13 @@
+using System.IO;
+
 namespace MeIsland
 {
     public static class FileHelper
     {
         public static string CleanPath(string path)
         {
-            // Turns forward slashes into backslashes, so mixed separators become backslash-only.
-            return path.Replace('/', '\\');
+            // Turns both kinds of slash into this system's separator, so mixed separators work anywhere.
+            return path.Replace('/', Path.DirectorySeparatorChar).Replace('\\', Path.DirectorySeparatorChar);
         }
     }
 }

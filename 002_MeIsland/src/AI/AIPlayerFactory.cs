@@ -27,12 +27,12 @@ namespace MeIsland.AI
 
             return new NetworkPlayer((byte) id, (byte) color, name, true,  0, true)
                                                {
-                                                   Customizations = game.CustomizationRepository.GetByIds(
+                                                   Customizations = game.CustomizationRepository.GetByIds(new[] {
                                                        hairs[RandomHelper.Next(0, hairs.Length)].Id,
                                                        noses[RandomHelper.Next(0, noses.Length)].Id,
                                                        beards[RandomHelper.Next(0, beards.Length)].Id,
                                                        clothes[RandomHelper.Next(0, clothes.Length)].Id,
-                                                       helmets[RandomHelper.Next(0, helmets.Length)].Id),
+                                                       helmets[RandomHelper.Next(0, helmets.Length)].Id }),
 
                                                        PlayerInput = PlayerInput.CreateRemote()
                                                };

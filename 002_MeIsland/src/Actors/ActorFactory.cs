@@ -5,7 +5,6 @@ using Bismuth.Framework.Particles;
 using Bismuth.Framework.Primitives;
 using Bismuth.Framework.SceneGraph;
 using MeIsland.Net;
-using MeIsland.Particles;
 using MeIsland.Repositories;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;

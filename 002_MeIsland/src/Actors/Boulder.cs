@@ -7,7 +7,6 @@ using Bismuth.Framework.Sprites;
 using Bismuth.Framework.SceneGraph;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
-using MeIsland.Conditions;
 using MeIsland.Net;
 using MeIsland.Physics;
 

@@ -2,6 +2,7 @@ using Bismuth.Framework;
 using Bismuth.Framework.GameObjects;
 using Bismuth.Framework.Particles;
 using Bismuth.Framework.Primitives;
+using Bismuth.Framework.SceneGraph;
 using MeIsland.Worlds;
 using Microsoft.Xna.Framework;
 

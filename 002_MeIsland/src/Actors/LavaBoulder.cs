@@ -72,7 +72,7 @@ namespace MeIsland.Actors
 
             this._boulder = NodeTree.Find(this, "Boulder");
 
-            this._animation = contentManager.Load<Animation>("Animations/LavaBoulder");
+            this._animation = contentManager.Load<Animation>("Animations/LavaBoulder", true);
             this._animation.Bind(this);
             this._animation.Play();
 

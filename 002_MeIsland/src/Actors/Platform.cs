@@ -1,7 +1,6 @@
 using Bismuth.Framework;
 using Microsoft.Xna.Framework;
 using MeIsland.Actors.PowerUps;
-using MeIsland.Conditions;
 using Bismuth.Framework.Physics;
 using MeIsland.Physics;
 using Bismuth.Framework.SceneGraph;

@@ -14,7 +14,7 @@ namespace MeIsland.Actors
 
         public virtual void LoadContent(IContentManager contentManager)
         {
-            _animation = contentManager.Load<Animation>("Animations/Sunshine");
+            _animation = contentManager.Load<Animation>("Animations/Sunshine", true);
             _animation.Bind(this);
             _animation.Play();
 

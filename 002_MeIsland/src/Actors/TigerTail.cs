@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Bismuth.Framework;
 using Bismuth.Framework.Content;
-using Bismuth.Framework.Physics.Primitives;
 using Bismuth.Framework.Physics.VerletIntegration;
 using Bismuth.Framework.Physics.VerletIntegration.Constraints;
 using Bismuth.Framework.Sprites;

@@ -14,7 +14,7 @@ namespace MeIsland.Actors
     /// Draws each rope segment of the tail as one stretched sprite frame between neighbouring
     /// verlets.
     /// </summary>
-    public class TigerTailSprite : Node, ISprite
+    public class TigerTailSprite : Node, ISprite, ILoadContent
     {
         private SpriteFrame[] _spriteFrames = new SpriteFrame[8];
         private RopeGenerator _ropeGenerator;

@@ -11,7 +11,7 @@ namespace MeIsland.Liquids
     /// Lava surface drawn as a 3D mesh over a column-based wave simulation, split into parts drawn
     /// behind and in front of the actors.
     /// </summary>
-    public class LavaNode : Node, IWaterNode
+    public class LavaNode : Node, IWaterNode, ILoadContent
     {
         public string TextureAssetName
         {

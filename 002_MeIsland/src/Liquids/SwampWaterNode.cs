@@ -11,7 +11,7 @@ namespace MeIsland.Liquids
     /// Swamp water surface; same layout as the lava node with swamp colours and lighting left on
     /// for the top parts.
     /// </summary>
-    public class SwampWaterNode : Node, IWaterNode
+    public class SwampWaterNode : Node, IWaterNode, ILoadContent
     {
         public string TextureAssetName
         {

@@ -10,7 +10,7 @@ namespace MeIsland.Liquids
     /// <summary>
     /// Title-screen water whose rows also roll as slow swells, on top of the splash simulation.
     /// </summary>
-    public class TitleWaterNode : Node, IWaterNode
+    public class TitleWaterNode : Node, IWaterNode, ILoadContent
     {
         public string TextureAssetName
         {

@@ -1,7 +1,6 @@
 using Bismuth.Framework;
 using Bismuth.Framework.Net;
 using Bismuth.Framework.Physics;
-using MeIsland.Content;
 using MeIsland.Net;
 using MeIsland.Repositories;
 using Microsoft.Xna.Framework;

@@ -5,8 +5,6 @@ using MeIsland.Actors;
 using MeIsland.Repositories;
 using Microsoft.Xna.Framework;
 using System.Collections.Generic;
-using Bismuth.Framework.Utilities;
-using MeIsland.Items;
 using MeIsland.Rules;
 
 namespace MeIsland.Net

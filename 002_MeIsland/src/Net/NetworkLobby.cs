@@ -139,7 +139,11 @@ namespace MeIsland.Net
                 OutgoingMessage om = _peer.CreateMessage();
                 om.Write(MessageType.DiscoveryRequest);
                 // All discovery requests go to port 55555, so servers must listen there.
-                _peer.BroadcastMessage(om, 55555);
+                var discovery = IPAddress.Parse(MainGame.Instance.Configuration.Network.DiscoveryAddress);
+                if (discovery.Equals(IPAddress.Broadcast))
+                    _peer.BroadcastMessage(om, 55555);
+                else
+                    _peer.SendMessage(om, new IPEndPoint(discovery, 55555));
 
                 _requestTime = DateTime.Now;
             }

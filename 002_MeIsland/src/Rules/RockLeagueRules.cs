@@ -342,7 +342,7 @@ namespace MeIsland.Rules {
                         Vector2 position = factory.Transform.WorldPosition + factory.SpawnPosition.GetValue();
                         // The axe spawns at the same point with an upward-signed velocity of (0,
                         // 200). The caveman follows in the next call.
-                        _networkGame.Spawn(ActorType.Axe, networkPlayer.PlayerId, position, new Vector2(0, 200), 0);
+                        _networkGame.Spawn(ActorType.Dax, networkPlayer.PlayerId, position, new Vector2(0, 200), 0);
                         _networkGame.Spawn(ActorType.Caveman, networkPlayer.PlayerId, position, Vector2.Zero, 0);
                     }
                 }

@@ -442,8 +442,8 @@ namespace MeIsland.Rules
                     var position = actorFactory.Transform.WorldPosition + actorFactory.SpawnPosition.GetValue();
                     // The dax spawns first with a downward velocity and the caveman spawns at the
                     // same point. AllowDrop stays false until the countdown reaches zero.
-                    _networkGame.Spawn(ActorType.BaseDax, player.PlayerId, position, new Vector2(0, 200), 0);
-                    _networkGame.Spawn(ActorType.BaseCaveman, player.PlayerId, position, Vector2.Zero, 0);
+                    _networkGame.Spawn(ActorType.Dax, player.PlayerId, position, new Vector2(0, 200), 0);
+                    _networkGame.Spawn(ActorType.Caveman, player.PlayerId, position, Vector2.Zero, 0);
                     _notDroppedYet.Clear();
                 }
                 else if (_dropInAllowedCountDown > _dropInAllowedCountDownMax)

@@ -239,6 +239,7 @@ namespace MeIsland.Scenes
             {
                 var keyboardState = Keyboard.GetState();
 
+#if false // no OilDrum or FireRing actor exists
                 if (keyboardState.IsKeyPressedOnce(Keys.K))
                 {
                     NetworkGame.Spawn(ActorType.OilDrum, (byte)0,
@@ -250,6 +251,7 @@ namespace MeIsland.Scenes
                     NetworkGame.Spawn(ActorType.FireRing, 
                         (byte)0, new Vector2(RandomHelper.Next(300, 980), -100), Vector2.Zero, 0.0f);
                 }
+#endif
 
                 if (keyboardState.IsKeyPressedOnce(Keys.O))
                 {

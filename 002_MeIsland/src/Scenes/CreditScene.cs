@@ -35,7 +35,7 @@ namespace MeIsland.Scenes
             var keyboard = Keyboard.GetState();
             var mouse = Mouse.GetState();
 
-            if (mouse.IsButtonPressedOnce(MouseButtons.LeftButton) || mouse.IsButtonPressedOnce(MouseButtons.RightButton) ||
+            if (mouse.IsButtonPressedOnce(MouseButtons.Left) || mouse.IsButtonPressedOnce(MouseButtons.Right) ||
                 keyboard.GetPressedKeys().Length > 0)
             {
                 Game.SceneManager.ChangeScene("TitleScene", new FadeSceneTransition(Game));

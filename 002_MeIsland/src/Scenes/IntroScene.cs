@@ -55,7 +55,7 @@ namespace MeIsland.Scenes
             if (mouseState.IsButtonPressedOnce(MouseButtons.Left) ||
                 mouseState.IsButtonPressedOnce(MouseButtons.Right) ||
                 keyboardState.GetPressedKeys().Length > 0 ||
-                _animation.State == AnimationState.Stop)
+                _animation.State == AnimationState.Stopped)
             {
                 // The title music starts here so it is already playing during the fade to the
                 // title scene.

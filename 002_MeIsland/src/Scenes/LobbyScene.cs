@@ -212,7 +212,7 @@ namespace MeIsland.Scenes
             playerSettings.Team = player.Team;
             // The order here must match the indices read in LoadSettings. SelectedItem throws if a
             // category has no unlocked items, because Items would be empty.
-            playerSettings.Customizations = new[]
+            playerSettings.Customizations = new int[]
             {
                 player.Hair.SelectedItem.Id, 
                 player.Nose.SelectedItem.Id, 
@@ -555,7 +555,7 @@ namespace MeIsland.Scenes
             {
                 if (id < 0)
                 {
-                    SelectedIndex = RandomHelper.GetInt(0, Items.Length);
+                    SelectedIndex = MeIsland.Helpers.RandomHelper.GetInt(0, Items.Length);
                     return;
                 }
 

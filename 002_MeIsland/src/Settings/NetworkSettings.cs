@@ -10,5 +10,7 @@ namespace MeIsland.Settings
         public string IP { get; set; }
 
         public int Port { get; set; }
+
+        public string DiscoveryAddress { get; set; } = "255.255.255.255";
     }
 }

@@ -29,7 +29,7 @@ namespace MeIsland.UI
             var mouseState = inputState.MouseState;
             if (IsMouseOver)
             {
-                if (mouseState.IsButtonPressedOnce(MouseButtons.LeftButton) || mouseState.IsButtonPressedOnce(MouseButtons.RightButton))
+                if (mouseState.IsButtonPressedOnce(MouseButtons.Left) || mouseState.IsButtonPressedOnce(MouseButtons.Right))
                 {
                     IsChecked = !IsChecked;
                 }

@@ -38,7 +38,7 @@ namespace MeIsland.UI
             var mouseState = inputState.MouseState;
             if (IsMouseOver)
             {
-                if (mouseState.IsButtonPressedOnce(MouseButtons.LeftButton) || mouseState.IsButtonPressedOnce(MouseButtons.RightButton))
+                if (mouseState.IsButtonPressedOnce(MouseButtons.Left) || mouseState.IsButtonPressedOnce(MouseButtons.Right))
                 {
                     var listBox = Parent as ListBox;
                     if (listBox != null)

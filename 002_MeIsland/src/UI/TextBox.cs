@@ -3,7 +3,6 @@ using Bismuth.Framework.Graphics;
 using Bismuth.Framework.Input;
 using Bismuth.Framework.Primitives;
 using Bismuth.Framework.Sprites;
-using Bismuth.Framework.Tweening;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;

@@ -192,7 +192,7 @@ namespace MeIsland.Worlds
 
 			// A finished leave animation hides the menu and is reset, so the next Hide can play it
 			// again.
-			if (_leaveAnimation.State == AnimationState.Finished)
+			if (_leaveAnimation.State == AnimationState.Stopped)
 			{
 				IsVisible = false;
 				_leaveAnimation.Reset();

@@ -6,6 +6,7 @@ namespace MeIsland.Worlds
 	using Bismuth.Framework;
 	using Bismuth.Framework.Content;
 	using Bismuth.Framework.GameObjects;
+	using Bismuth.Framework.SceneGraph;
 	using Microsoft.Xna.Framework;
 	using Microsoft.Xna.Framework.Input;
 	using MeIsland.Rules;
@@ -77,10 +78,10 @@ namespace MeIsland.Worlds
 			
 			_gameRulesListBox.AddItem(new GameRulesInfo(GameRulesType.MeIsland));
 			_gameRulesListBox.AddItem(new GameRulesInfo(GameRulesType.TurboElimination));
-			_defaultWeaponListBox.AddItem(new WeaponInfo((byte)WeaponType.Saturn));
-			_defaultWeaponListBox.AddItem(new WeaponInfo((byte)WeaponType.Lightning));
-			_defaultWeaponListBox.AddItem(new WeaponInfo((byte)WeaponType.Meisland));
-			_defaultWeaponListBox.AddItem(new WeaponInfo((byte)WeaponType.NuclearMissile));
+			_defaultWeaponListBox.AddItem(new WeaponInfo((byte)WeaponType.Club));
+			_defaultWeaponListBox.AddItem(new WeaponInfo((byte)WeaponType.AutoChargeClub));
+			_defaultWeaponListBox.AddItem(new WeaponInfo((byte)WeaponType.Hammer));
+			_defaultWeaponListBox.AddItem(new WeaponInfo((byte)WeaponType.Boomerang));
 
 			// Must run after the list boxes are filled, since the selected items are matched
 			// against the added entries.

@@ -1,4 +1,3 @@
-using Bismuth.Framework.Timing;
 using Microsoft.Xna.Framework;
 
 namespace MeIsland.Actors.Panels

@@ -35,7 +35,7 @@ namespace MeIsland.Actors.PowerUps
             this._fuleBar = NodeTree.Find(this, "FuleBar");
             this._jetEmitter = NodeTree.Find<IParticleEmitter>(this, "JetEmitter");
 
-            this._jetAnimation = contentManager.Load<IAnimation>("Animations/JetPack/JetEmitter");
+            this._jetAnimation = contentManager.Load<IAnimation>("Animations/JetPack/JetEmitter", true);
             this._jetAnimation.Bind(this);
             this._jetAnimation.Play();
         }

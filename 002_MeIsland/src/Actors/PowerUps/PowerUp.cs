@@ -41,7 +41,7 @@ namespace MeIsland.Actors.PowerUps
 
         public virtual void LoadContent(IContentManager contentManager)
         {
-            this._animation = contentManager.Load<IAnimation>("Animations/PowerUp");
+            this._animation = contentManager.Load<IAnimation>("Animations/PowerUp", true);
             this._animation.Bind(this);
             this._animation.Play();
 

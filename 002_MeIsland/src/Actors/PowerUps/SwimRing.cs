@@ -8,14 +8,12 @@ using Bismuth.Framework.GameObjects;
 using Bismuth.Framework.Input;
 using Bismuth.Framework.Physics;
 using Bismuth.Framework.Sprites;
-using Bismuth.Framework.Timing;
 using Bismuth.Framework.Net;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using MeIsland.Input;
 using MeIsland.Net;
 using MeIsland.Worlds;
-using MeIsland.Particles;
 using Bismuth.Framework.SceneGraph;
 
 namespace MeIsland.Actors.PowerUps

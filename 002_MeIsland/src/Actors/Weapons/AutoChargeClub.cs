@@ -263,7 +263,7 @@ namespace MeIsland.Actors.Weapons
 
             Vector2 velocity = down * (1f - power) + up * power;
             // The X component is mirrored so the target is pushed in the direction the owner runs.
-            if (Owner.RunDirection == Direction.Left)
+            if (Owner.RunDirection == RunDirection.Left)
             {
                 velocity.X = -velocity.X;
             }
@@ -286,7 +286,7 @@ namespace MeIsland.Actors.Weapons
         {
             var brush = new PrimitiveBrush
             {
-                BorderAlignment = BorderAlignment.Outer,
+                BorderAlignment = BorderAlignment.Outside,
                 BorderThickness = 6f,
                 BorderColor = Color.GreenYellow,
                 FillColor = Color.Transparent

@@ -15,12 +15,6 @@ using Microsoft.Xna.Framework.Input;
 
 namespace MeIsland.Actors.Weapons
 {
-    public enum BoneState
-    {
-        None,
-        Swing,
-    }
-
     public class Bone : Node, IWeapon, ILoadContent, IPrimitive
     {
         public AnimationManager<BoneState> AttackAnimations { get; private set; }
@@ -79,7 +73,7 @@ namespace MeIsland.Actors.Weapons
 
         public void LoadContent(IContentManager contentManager)
         {
-            SwingAnimation = contentManager.Load<Animation>("Animations/Weapons/Bone/Swing");
+            SwingAnimation = contentManager.Load<Animation>("Animations/Weapons/Bone/Swing", true);
 
             AttackAnimations = new AnimationManager<BoneState>();
             AttackAnimations.Add(BoneState.Swing, SwingAnimation);

@@ -5,7 +5,6 @@ using Bismuth.Framework.Net;
 using Bismuth.Framework.Sprites;
 using Bismuth.Framework.SceneGraph;
 using Microsoft.Xna.Framework;
-using MeIsland.Actors.Enemies;
 using MeIsland.Animations;
 using MeIsland.Input;
 using MeIsland.Net;
@@ -18,7 +17,7 @@ namespace MeIsland.Actors.Weapons
     /// through WriteUpdate/ReadUpdate; Update then runs the charge, sound and animation from that
     /// State on every peer.
     /// </summary>
-    public class BoomerangHand : Node, IWeapon
+    public class BoomerangHand : Node, IWeapon, ILoadContent
     {
         private INode _parent;
 
@@ -33,10 +32,10 @@ namespace MeIsland.Actors.Weapons
 
         public void LoadContent(IContentManager contentManager)
         {
-            ChargeAnimation = contentManager.Load<IAnimation>("Animations/Weapons/Boomerang/Charge");
-            ThrowAnimation = contentManager.Load<IAnimation>("Animations/Weapons/Boomerang/Throw2");
-            EmptyHandedAnimation = contentManager.Load<IAnimation>("Animations/Weapons/Boomerang/EmptyHanded");
-            CatchAnimation = contentManager.Load<IAnimation>("Animations/Weapons/Boomerang/Catch");
+            ChargeAnimation = contentManager.Load<IAnimation>("Animations/Weapons/Boomerang/Charge", true);
+            ThrowAnimation = contentManager.Load<IAnimation>("Animations/Weapons/Boomerang/Throw2", true);
+            EmptyHandedAnimation = contentManager.Load<IAnimation>("Animations/Weapons/Boomerang/EmptyHanded", true);
+            CatchAnimation = contentManager.Load<IAnimation>("Animations/Weapons/Boomerang/Catch", true);
 
             AttackAnimations = new AnimationManager<BoomerangHandState>();
             AttackAnimations.Add(BoomerangHandState.Charge, ChargeAnimation);
@@ -108,7 +107,7 @@ namespace MeIsland.Actors.Weapons
             }
             else if (State == BoomerangHandState.Catch)
             {
-                if (CatchAnimation.State == AnimationState.Over)
+                if (CatchAnimation.State == AnimationState.Stopped)
                 {
                     State = BoomerangHandState.None;
                 }
@@ -116,7 +115,7 @@ namespace MeIsland.Actors.Weapons
             else if (State == BoomerangHandState.Throw)
             {
                 // Keep calcing forward until the throw is over
-                if (ThrowAnimation.State == AnimationState.Over)
+                if (ThrowAnimation.State == AnimationState.Stopped)
                 {
                     State = BoomerangHandState.EmptyHanded;
                 }
@@ -158,7 +157,7 @@ namespace MeIsland.Actors.Weapons
             if (Owner.RunDirection == RunDirection.Left)
                 impulse = -impulse;
 
-            Owner.NetworkGame.Spawn(ActorType.Boomerang, Owner.OwnerId, Transform.WorldPosition, impulse);
+            Owner.NetworkGame.Spawn(ActorType.Boomerang, Owner.OwnerId, Transform.WorldPosition, impulse, Transform.WorldRotation);
         }
 
         public override void Update(GameTime gameTime)

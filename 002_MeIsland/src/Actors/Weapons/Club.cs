@@ -1,7 +1,6 @@
 using Bismuth.Framework;
 using Bismuth.Framework.Animations;
 using Bismuth.Framework.Content;
-using Bismuth.Framework.Geometry;
 using Bismuth.Framework.Net;
 using Bismuth.Framework.SceneGraph;
 using Bismuth.Framework.Sprites;
@@ -18,7 +17,7 @@ namespace MeIsland.Actors.Weapons
     /// Melee club. A charged swing knocks back and damages every damageable physics actor inside a
     /// circle in front of the owner.
     /// </summary>
-    public class Club : Node, IWeapon, IPrimitive
+    public class Club : Node, IWeapon, IPrimitive, ILoadContent
     {
         private float _attackPower;
         private INode _parent;
@@ -40,8 +39,8 @@ namespace MeIsland.Actors.Weapons
         }
         public void LoadContent(IContentManager contentManager)
         {
-            ChargeAnimation = contentManager.Load<Animation>("Animations/Weapons/Club/Charge");
-            SwingAnimation = contentManager.Load<Animation>("Animations/Weapons/Club/Swing");
+            ChargeAnimation = contentManager.Load<Animation>("Animations/Weapons/Club/Charge", true);
+            SwingAnimation = contentManager.Load<Animation>("Animations/Weapons/Club/Swing", true);
 
             AttackAnimations = new AnimationManager<ClubState>();
             AttackAnimations.Add(ClubState.Charge, ChargeAnimation);
@@ -103,7 +102,7 @@ namespace MeIsland.Actors.Weapons
             if (State == ClubState.Swing)
             {
                 // Keep swinging until the swing is over
-                if (SwingAnimation.State == AnimationState.Over)
+                if (SwingAnimation.State == AnimationState.Stopped)
                 {
                     State = ClubState.None;
                 }

@@ -630,7 +630,7 @@ namespace MeIsland.Actors.Weapons
         {
             var primitiveBrush = new PrimitiveBrush
                                  {
-                                     BorderAlignment = BorderAlignment.Outset,
+                                     BorderAlignment = BorderAlignment.Outside,
                                      BorderThickness = 6,
                                      BorderColor = Color.GreenYellow,
                                      FillColor = Color.Transparent,

@@ -12,7 +12,9 @@ namespace MeIsland.Actors.Weapons
     {
         None,
         Club,
+        AutoChargeClub,
         Hammer,
+        Boomerang,
     }
 
     /// <summary>

@@ -10,7 +10,7 @@ namespace MeIsland.Physics.VerletIntegration
     /// <summary>
     /// Draws the rope chain as one stretched, rotated sprite per segment.
     /// </summary>
-    public class RopeSprite : Node, ISprite
+    public class RopeSprite : Node, ISprite, ILoadContent
     {
         private RopeGenerator _ropeGenerator;
         private SpriteFrame _spriteFrame;

@@ -1,0 +1,16 @@
+using System.Net;
+
+namespace Bismuth.Framework.Net
+{
+    public class NetworkServer : NetworkPeer
+    {
+        /// <summary>
+        /// Binds to the port on every local address; 0 lets the system pick one.
+        /// </summary>
+        public NetworkServer(string appName, int port)
+            : base(appName)
+        {
+            Socket.Bind(new IPEndPoint(IPAddress.Any, port));
+        }
+    }
+}

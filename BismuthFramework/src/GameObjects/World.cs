@@ -1,0 +1,11 @@
+using Bismuth.Framework.SceneGraph;
+
+namespace Bismuth.Framework.GameObjects
+{
+    /// <summary>
+    /// Root node of a loaded level or menu.
+    /// </summary>
+    public class World : Node
+    {
+    }
+}

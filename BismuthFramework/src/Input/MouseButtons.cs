@@ -1,0 +1,8 @@
+namespace Bismuth.Framework.Input
+{
+    public enum MouseButtons
+    {
+        Left,
+        Right
+    }
+}
