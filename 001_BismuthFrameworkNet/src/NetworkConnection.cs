@@ -151,10 +151,9 @@ namespace Bismuth.Framework.Net
             {
                 index = Append(index, ref ids, (byte)NetworkDeliveryMode.Unreliable, 0, data, now);
             }
-            bool hasMessages = index > HeaderSize;
             _unreliableMessages.Clear();
 
-            if (hasMessages || _isAckPending || now - _lastSendTime >= KeepAliveInterval)
+            if (index > HeaderSize || _isAckPending || now - _lastSendTime >= KeepAliveInterval)
                 Flush(index, ids, now);
         }
 
@@ -164,8 +163,7 @@ namespace Bismuth.Framework.Net
         /// </summary>
         public void Receive(byte[] buffer, int size)
         {
-            var messages = new List<KeyValuePair<ushort, IncomingMessage>>();
-            var modes = new List<NetworkDeliveryMode>();
+            var messages = new List<(NetworkDeliveryMode Mode, ushort Id, IncomingMessage Message)>();
             ushort sequence, ack;
             uint ackBits;
             try
@@ -188,8 +186,7 @@ namespace Bismuth.Framework.Net
                         index += 2;
                     }
                     IncomingMessage message = _peer.IncomingMessagePool.Fetch();
-                    messages.Add(new KeyValuePair<ushort, IncomingMessage>(id, message));
-                    modes.Add(mode);
+                    messages.Add((mode, id, message));
                     message.Sender = RemoteEndPoint;
                     message.ReadFromBuffer(buffer, ref index);
                     if (index > size)
@@ -199,8 +196,7 @@ namespace Bismuth.Framework.Net
             catch (Exception)
             {
                 Statistics.PacketsCorrupted++;
-                foreach (var message in messages)
-                    _peer.IncomingMessagePool.Release(message.Value);
+                Release(messages);
                 return;
             }
 
@@ -210,20 +206,18 @@ namespace Bismuth.Framework.Net
             bool isNewest;
             if (!TrackSequence(sequence, out isNewest))
             {
-                foreach (var message in messages)
-                    _peer.IncomingMessagePool.Release(message.Value);
+                Release(messages);
                 return;
             }
             Statistics.PacketsReceived++;
             _isAckPending |= messages.Count > 0;
             ProcessAck(ack, ackBits, now);
 
-            for (int i = 0; i < messages.Count; i++)
+            foreach (var (mode, id, message) in messages)
             {
-                IncomingMessage message = messages[i].Value;
-                if (modes[i] != NetworkDeliveryMode.Unreliable)
+                if (mode != NetworkDeliveryMode.Unreliable)
                 {
-                    ReceiveReliable(messages[i].Key, modes[i], message);
+                    ReceiveReliable(id, mode, message);
                 }
                 else if (isNewest)
                 {
@@ -236,6 +230,12 @@ namespace Bismuth.Framework.Net
                     _peer.IncomingMessagePool.Release(message);
                 }
             }
+        }
+
+        private void Release(List<(NetworkDeliveryMode Mode, ushort Id, IncomingMessage Message)> messages)
+        {
+            foreach (var entry in messages)
+                _peer.IncomingMessagePool.Release(entry.Message);
         }
 
         /// <summary>

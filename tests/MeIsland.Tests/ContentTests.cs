@@ -109,7 +109,7 @@ namespace MeIsland.Tests
             Assert.Equal(2f, b.Transform.Scale);
             Assert.Equal(0.5f, b.Transform.Opacity);
             Assert.Same(b, world.Find<XtNode>("C").Parent);
-            Assert.Equal(new[] { "A", "Buddy", "C" }, XtNode.Loaded);
+            Assert.Equal(new[] { "Buddy", "C", "A" }, XtNode.Loaded);
 
             Assert.Same(world, content.Load<INode>("Worlds/Test"));
             var fresh = content.Load<World>("Worlds/Test", true);

@@ -16,7 +16,8 @@ namespace Bismuth.Framework.Content
     /// Effect from name.mgfx, anything else through XNA (.xnb). "Sheet#Frame" is one frame of a
     /// sheet. Assets are cached per name; Load(name, true) re-reads XML assets into a new instance.
     /// After an XML asset is read, LoadContent(this) is called on every object read from it that
-    /// implements ILoadContent or has a public LoadContent(IContentManager) method, parents first.
+    /// implements ILoadContent or has a public LoadContent(IContentManager) method, children before
+    /// parents (Caveman.LoadContent binds weapons that their own LoadContent has set up).
     /// </summary>
     public class ContentManager : Microsoft.Xna.Framework.Content.ContentManager, IContentManager
     {

@@ -39,14 +39,6 @@ namespace Bismuth.Framework.Primitives
         public PrimitiveBatchRenderMode RenderMode { get; set; }
 
         /// <summary>
-        /// Number of vertices queued and not yet drawn.
-        /// </summary>
-        public int QueuedVertexCount
-        {
-            get { return _vertexCount; }
-        }
-
-        /// <summary>
         /// A stroke of BorderThickness in BorderColor centred on the segment.
         /// </summary>
         public void DrawLine(Vector2 start, Vector2 end, PrimitiveBrush brush)
@@ -184,7 +176,7 @@ namespace Bismuth.Framework.Primitives
             }
             center = Vector2.Transform(center, transform);
 
-            if (brush.FillColor.A > 0 || brush.FillColor.PackedValue != 0)
+            if (brush.FillColor.PackedValue != 0)
             {
                 for (int i = 0; i < _inner.Count; i++)
                 {

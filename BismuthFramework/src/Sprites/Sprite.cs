@@ -25,7 +25,7 @@ namespace Bismuth.Framework.Sprites
         /// <summary>
         /// The source region drawn: Rectangle, or the whole texture when Rectangle is empty.
         /// </summary>
-        public Rectangle SourceRectangle
+        private Rectangle SourceRectangle
         {
             get
             {

@@ -32,7 +32,7 @@ namespace Bismuth.Framework.Xml
         }
 
         /// <summary>
-        /// Every object created while reading, in creation order (a node before its children).
+        /// Every object read, in the order their elements were completed (children before parents).
         /// </summary>
         public List<object> CreatedObjects
         {
@@ -84,8 +84,8 @@ namespace Bismuth.Framework.Xml
             {
                 throw Error(element, "cannot create " + type.FullName + ": " + e.Message, e);
             }
-            _createdObjects.Add(value);
             Populate(element, value);
+            _createdObjects.Add(value);
             return value;
         }
 

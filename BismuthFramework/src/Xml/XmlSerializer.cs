@@ -18,15 +18,25 @@ namespace Bismuth.Framework.Xml
     {
         public T Load(string path)
         {
+            path = NormalizePath(path);
             var reader = new XmlObjectReader(null, path);
             return (T)reader.Read(XmlObjectReader.LoadRoot(path), typeof(T));
         }
 
         public void Save(string path, T value)
         {
+            path = NormalizePath(path);
             string directory = Path.GetDirectoryName(Path.GetFullPath(path));
             Directory.CreateDirectory(directory);
             new XDocument(XmlObjectWriter.Write(value)).Save(path);
+        }
+
+        /// <summary>
+        /// Paths written with Windows separators ("Content\Input\X.xml") also work elsewhere.
+        /// </summary>
+        private static string NormalizePath(string path)
+        {
+            return path.Replace('\\', Path.DirectorySeparatorChar).Replace('/', Path.DirectorySeparatorChar);
         }
     }
 }
