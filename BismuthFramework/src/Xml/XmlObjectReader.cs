@@ -20,6 +20,13 @@ namespace Bismuth.Framework.Xml
     {
         private static readonly MethodInfo _loadMethod = typeof(IContentManager).GetMethods()
             .First(m => m.Name == "Load" && m.GetParameters().Length == 1);
+        private static readonly MethodInfo _loadUniqueMethod = typeof(IContentManager).GetMethods()
+            .First(m => m.Name == "Load" && m.GetParameters().Length == 2);
+
+        /// <summary>
+        /// Names the content asset that an element refers to, e.g. &lt;Caveman Asset="Actors/Caveman"/&gt;.
+        /// </summary>
+        public const string AssetAttribute = "Asset";
 
         private readonly IContentManager _contentManager;
         private readonly string _fileName;
@@ -75,6 +82,22 @@ namespace Bismuth.Framework.Xml
                 return Convert(element, element.Value, type);
             if (type.IsAbstract || type.IsInterface)
                 throw Error(element, "cannot create an instance of " + type.FullName);
+            XAttribute asset = element.Attribute(AssetAttribute);
+            if (asset != null && _contentManager != null)
+            {
+                // A reference: a fresh instance of that content asset, with this element's members on top.
+                object referenced;
+                try
+                {
+                    referenced = _loadUniqueMethod.MakeGenericMethod(type).Invoke(_contentManager, BindingFlags.DoNotWrapExceptions, null, new object[] { asset.Value, true }, null);
+                }
+                catch (Exception e) when (!(e is InvalidDataException))
+                {
+                    throw Error(element, e.Message, e);
+                }
+                Populate(element, referenced);
+                return referenced;
+            }
             object value;
             try
             {
@@ -101,6 +124,8 @@ namespace Bismuth.Framework.Xml
                 if (attribute.IsNamespaceDeclaration || attribute.Name.Namespace != XNamespace.None)
                     continue;
                 string name = attribute.Name.LocalName;
+                if (name == AssetAttribute && _contentManager != null)
+                    continue;
                 MemberInfo member = XmlTypes.FindMember(type, name);
                 object owner = target;
                 if (member == null && node != null)
