@@ -51,7 +51,7 @@ namespace MeIsland.Actors
                 _animation.Update(gameTime);
         }
 
-        private Timer _timer = new Timer(0);
+        private Timer _timer = new Timer(0, false);
         private List<Sprite> _sprites = new List<Sprite>();
     }
 }

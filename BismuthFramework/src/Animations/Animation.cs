@@ -117,20 +117,25 @@ namespace Bismuth.Framework.Animations
         /// </summary>
         public void Update(GameTime gameTime)
         {
-            if (State != AnimationState.Playing)
+            // A stopped animation holds the pose at its FrameTime (callers scrub FrameTime); a paused one
+            // applies nothing.
+            if (State == AnimationState.Paused)
                 return;
 
-            FrameTime += (float)gameTime.ElapsedGameTime.TotalSeconds * Fps;
-            if (FrameTime >= FrameCount)
+            if (State == AnimationState.Playing)
             {
-                if (IsLooped && FrameCount > 0f)
+                FrameTime += (float)gameTime.ElapsedGameTime.TotalSeconds * Fps;
+                if (FrameTime >= FrameCount)
                 {
-                    FrameTime %= FrameCount;
-                }
-                else
-                {
-                    FrameTime = FrameCount;
-                    State = AnimationState.Stopped;
+                    if (IsLooped && FrameCount > 0f)
+                    {
+                        FrameTime %= FrameCount;
+                    }
+                    else
+                    {
+                        FrameTime = FrameCount;
+                        State = AnimationState.Stopped;
+                    }
                 }
             }
 

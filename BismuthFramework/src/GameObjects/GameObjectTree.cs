@@ -20,7 +20,14 @@ namespace Bismuth.Framework.GameObjects
             var done = new HashSet<INode>(ReferenceEqualityComparer.Instance);
             foreach (INode node in nodes)
             {
-                if (done.Add(node))
+                if (!done.Add(node))
+                    continue;
+                // Called through Node, not INode: an interface re-implemented by a class that hides
+                // Initialize would reach the hiding method.
+                var baseNode = node as Node;
+                if (baseNode != null)
+                    baseNode.Initialize();
+                else
                     node.Initialize();
             }
         }
