@@ -1,5 +1,13 @@
 using System;
+using System.Reflection;
+using Bismuth.Framework;
+using Bismuth.Framework.Sprites;
+using MeIsland.Performance;
+using MeIsland.Repositories;
 using MeIsland.Scenes;
+using MeIsland.Worlds;
+using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Graphics;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -11,7 +19,21 @@ namespace MeIsland.Tests
     /// </summary>
     public class GameTests
     {
-        private static void RunUntil(MainGame game, Func<bool> condition, int maxFrames)
+        /// <summary>
+        /// A new game as Program creates it. MonoGame 3.8.3's Game.Dispose shuts audio down without
+        /// clearing its initialised state, and customisation ids count up per process: both are cleared for
+        /// the next game of this process.
+        /// </summary>
+        internal static MainGame NewGame()
+        {
+            const BindingFlags flags = BindingFlags.NonPublic | BindingFlags.Static;
+            var state = typeof(Microsoft.Xna.Framework.Audio.SoundEffect).GetField("_systemState", flags);
+            state.SetValue(null, Enum.ToObject(state.FieldType, 0));
+            typeof(CustomizationItem).GetField("_idCounter", flags).SetValue(null, (byte)0);
+            return new MainGame();
+        }
+
+        internal static void RunUntil(MainGame game, Func<bool> condition, int maxFrames)
         {
             for (int i = 0; i < maxFrames && !condition(); i++)
                 game.RunOneFrame();
@@ -21,11 +43,48 @@ namespace MeIsland.Tests
         [Fact]
         public void StartShowsIntroThenTitle()
         {
-            using (var game = new MainGame())
+            using (var game = NewGame())
             {
                 game.RunOneFrame();
                 Assert.IsType<IntroScene>(game.SceneManager.CurrentScene);
                 RunUntil(game, () => game.SceneManager.CurrentScene is TitleScene, 600);
+            }
+        }
+
+        [Fact]
+        public void TextureTrackerNamesDrawnAssets()
+        {
+            // A plain engine game: once a MainGame is disposed, MonoGame's audio stays shut down for the process.
+            using (var game = new BismuthGame())
+            {
+                game.RunOneFrame();
+                var font = game.ContentManager.Load<SpriteFont>("Fonts/SegoeUIMono10");
+                var cursor = game.ContentManager.Load<Texture2D>("Textures/Cursor");
+                var tracker = new TextureTracker(game.ContentManager);
+                var batch = new SpriteBatchAnalyzer(new XnaSpriteBatch(game.GraphicsDevice), tracker);
+                batch.Begin();
+                batch.DrawString(font, "x", Vector2.Zero, Color.White);
+                batch.Draw(cursor, Vector2.Zero, Color.White);
+                batch.End();
+                Assert.Equal(new[] { $"Fonts/SegoeUIMono10 [{font.Texture.Width} x {font.Texture.Height}]", $"Textures/Cursor [{cursor.Width} x {cursor.Height}]" },
+                    tracker.GetInfo());
+            }
+        }
+
+        [Fact]
+        public void TitleDemoMatchSpawnsFightingAICavemenAndDropsFallenOnes()
+        {
+            using (var game = NewGame())
+            {
+                RunUntil(game, () => game.SceneManager.CurrentScene is TitleScene, 600);
+                var world = game.ContentManager.Load<BattleWorld>("Worlds/TitleWorld");
+                RunUntil(game, () => world.Cavemen.Count == 4, 400);
+                // Every AI caveman starts with a helmet; one knocked off means a club swing hit.
+                RunUntil(game, () => world.Cavemen.Exists(c => !c.HasHelmet), 1200);
+                var fallen = world.Cavemen[0];
+                fallen.SetPosition(new Vector2(640, world.Bounds.Max.Y + 300));
+                RunUntil(game, () => !world.Cavemen.Contains(fallen), 5);
+                RunUntil(game, () => world.Cavemen.Count == 4, 60);
             }
         }
     }

@@ -36,7 +36,7 @@ namespace MeIsland.Performance
 
         public void Push(SpriteFont font)
         {
-            Texture2D texture = ReflectionHelper.GetFieldValue<Texture2D>(font, "textureValue");
+            Texture2D texture = ReflectionHelper.GetFieldValue<Texture2D>(font, "_texture");
             Push(font, texture);
         }
 
