@@ -87,5 +87,64 @@ namespace MeIsland.Tests
                 RunUntil(game, () => world.Cavemen.Count == 4, 60);
             }
         }
+
+        [Fact]
+        public void LobbySavesEditedPlayersAndNamesEmptyOnesDistinctly()
+        {
+            var path = System.IO.Path.Combine(AppContext.BaseDirectory, "Configuration.xml");
+            System.IO.File.Delete(path);
+            try
+            {
+                using (var game = NewGame())
+                {
+                    game.RunOneFrame();
+                    var players = game.Configuration.Players;
+                    players[0].Name = "Grok";
+                    players[0].Team = 2;
+                    // Bone Hair, Nose 1, Full Beard (hides the hair), Clothes01, Skull.
+                    players[0].Customizations = new[] { 5, 20, 40, 45, 58 };
+                    players[1].Name = "Bear";
+                    players[2].Name = players[3].Name = "";
+                    game.LobbyScene.LoadSettings();
+                    game.SceneManager.ChangeScene("LobbyScene");
+                    game.RunOneFrame();
+                    var caveman = Bismuth.Framework.SceneGraph.NodeTree.Find<MeIsland.Actors.Caveman>(game.LobbyScene.World);
+                    Assert.True(Bismuth.Framework.SceneGraph.NodeTree.Find<Bismuth.Framework.SceneGraph.INode>(caveman, "Beard6").IsVisible);
+                    Assert.False(Bismuth.Framework.SceneGraph.NodeTree.Find<Bismuth.Framework.SceneGraph.INode>(caveman, "Hair8").IsVisible);
+                    game.LobbyScene.SaveSettings();
+                }
+
+                var loaded = MeIsland.Settings.Configuration.Load();
+                Assert.Equal("Grok", loaded.Players[0].Name);
+                Assert.Equal(2, loaded.Players[0].Team);
+                Assert.Equal(new[] { 5, 20, 40, 45, 58 }, loaded.Players[0].Customizations);
+                Assert.Equal("Bear", loaded.Players[1].Name);
+                Assert.All(loaded.Players, p => Assert.Equal(5, p.Customizations.Length));
+                Assert.Equal(4, new System.Collections.Generic.HashSet<string>(Array.ConvertAll(loaded.Players, p => p.Name)).Count);
+                Assert.DoesNotContain("", Array.ConvertAll(loaded.Players, p => p.Name));
+            }
+            finally
+            {
+                System.IO.File.Delete(path);
+            }
+
+            // The name list holds duplicates: a removed name is never handed out again.
+            var names = new CavemanNameRepository();
+            var given = new System.Collections.Generic.HashSet<string>();
+            names.RemoveName("Bear");
+            try
+            {
+                for (var name = names.GetRandomName(); ; name = names.GetRandomName())
+                {
+                    Assert.True(given.Add(name), name);
+                    names.RemoveName(name);
+                }
+            }
+            catch (ArgumentOutOfRangeException)
+            {
+            }
+
+            Assert.DoesNotContain("Bear", given);
+        }
     }
 }

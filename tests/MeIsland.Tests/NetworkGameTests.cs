@@ -1,6 +1,5 @@
 using System;
 using System.Net;
-using System.Net.Sockets;
 using System.Threading;
 using MeIsland.Net;
 using MeIsland.Scenes;
@@ -20,9 +19,8 @@ namespace MeIsland.Tests
         {
             using (var game = GameTests.NewGame())
             {
-                int port;
-                using (var probe = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0)))
-                    port = ((IPEndPoint)probe.Client.LocalEndPoint).Port;
+                // Servers answer discovery on port 55555, the default port.
+                const int port = 55555;
                 game.Configuration = new Configuration();
                 game.Configuration.Network.DiscoveryAddress = "127.0.0.1";
                 game.Configuration.Network.Port = port;

@@ -171,8 +171,12 @@ namespace MeIsland.Net
         private void ReadInput(Bismuth.Framework.Net.IncomingMessage im, ClientMachine client)
         {
             // Read input of every player of the client
-            for (int i = 0; i < client.Players.Count; i++) {
-                Input.InputHelper.Read(im, client.Players[i].PlayerInput);
+            try {
+                for (int i = 0; i < client.Players.Count; i++) {
+                    Input.InputHelper.Read(im, client.Players[i].PlayerInput);
+                }
+            } catch (System.IO.EndOfStreamException) {
+                // Input written before the client's latest join lacks that player's block.
             }
         }
 
