@@ -25,6 +25,7 @@ namespace Bismuth.Framework
             Content = ContentManager;
             ResolutionManager = new ResolutionManager(_graphics);
             SceneManager = new SceneManager();
+            Window.KeyDown += (sender, e) => InputState.KeyPressed(e.Key);
         }
 
         protected override void Update(GameTime gameTime)

@@ -146,5 +146,45 @@ namespace MeIsland.Tests
 
             Assert.DoesNotContain("Bear", given);
         }
+
+        /// <summary>
+        /// Taps a key through the window's key-down path (one frame down, one up) until the condition holds.
+        /// </summary>
+        static void Tap(MainGame game, Microsoft.Xna.Framework.Input.Keys key, Func<bool> condition)
+        {
+            for (int i = 0; i < 60 && !condition(); i++)
+            {
+                Bismuth.Framework.Input.InputState.KeyPressed(key);
+                game.RunOneFrame();
+                game.RunOneFrame();
+            }
+            Assert.True(condition());
+        }
+
+        [Fact]
+        public void PauseMenuCutsPlayerInputUntilResumedAndQuitsToLobbyWhereHostingWorksAgain()
+        {
+            using (var game = NewGame())
+            {
+                game.RunOneFrame();
+                game.Configuration.Network.Port = 55611;
+                game.Configuration.Network.DiscoveryAddress = "127.0.0.1";
+                game.Host(0);
+                var scene = game.BattleScene;
+                Tap(game, Microsoft.Xna.Framework.Input.Keys.Escape, () => scene.PauseMenu.IsVisible);
+                Assert.All(scene.LocalPlayers, p => Assert.Same(MeIsland.Input.PlayerInput.Empty, p.PlayerInput));
+                Tap(game, Microsoft.Xna.Framework.Input.Keys.Down, () => scene.PauseMenu.SelectedIndex == 1);
+                Tap(game, Microsoft.Xna.Framework.Input.Keys.Escape, () => !scene.PauseMenu.IsVisible);
+                for (int i = 0; i < 4; i++)
+                    Assert.Same(game.PlayerInputs[i], scene.LocalPlayers[i].PlayerInput);
+
+                Tap(game, Microsoft.Xna.Framework.Input.Keys.Escape, () => scene.PauseMenu.IsVisible);
+                Tap(game, Microsoft.Xna.Framework.Input.Keys.Up, () => scene.PauseMenu.SelectedIndex == 3);
+                Tap(game, Microsoft.Xna.Framework.Input.Keys.Enter, () => game.BattleScene == null);
+                RunUntil(game, () => game.SceneManager.CurrentScene is LobbyScene, 120);
+                game.Host(0);
+                RunUntil(game, () => game.SceneManager.CurrentScene == game.BattleScene, 120);
+            }
+        }
     }
 }

@@ -12,8 +12,8 @@ namespace MeIsland.Repositories
     public class CavemanNameRepository
     {
         /// <summary>
-        /// The list holds some duplicates. Remove deletes only the first copy, so those names can
-        /// be handed out twice.
+        /// The list holds some duplicates. RemoveName deletes every copy, so no name is handed out
+        /// twice.
         /// </summary>
         private readonly List<string> _names = new List<string>(new[]{
             "Smash",
@@ -358,7 +358,7 @@ namespace MeIsland.Repositories
         /// </summary>
         public void RemoveName(String name)
         {
-            _names.Remove(name);
+            _names.RemoveAll(n => n == name);
         }
     }
 }

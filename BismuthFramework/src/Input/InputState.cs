@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Runtime.CompilerServices;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Input;
@@ -14,6 +15,7 @@ namespace Bismuth.Framework.Input
     {
         private static InputState _state = new InputState(default, default, default, default, default, default);
         private static InputState _previousState = _state;
+        private static readonly List<Keys> _keysPressed = new List<Keys>();
 
         public KeyboardState KeyboardState { get; private set; }
         public MouseState MouseState { get; private set; }
@@ -54,8 +56,21 @@ namespace Bismuth.Framework.Input
         /// </summary>
         internal static void Update()
         {
-            Update(new InputState(Keyboard.GetState(), Mouse.GetState(), GamePad.GetState(PlayerIndex.One),
+            // A key pressed and released between two updates (a slow frame) still counts as down once.
+            var keyboard = Keyboard.GetState();
+            _keysPressed.AddRange(keyboard.GetPressedKeys());
+            keyboard = new KeyboardState(_keysPressed.ToArray(), keyboard.CapsLock, keyboard.NumLock);
+            _keysPressed.Clear();
+            Update(new InputState(keyboard, Mouse.GetState(), GamePad.GetState(PlayerIndex.One),
                 GamePad.GetState(PlayerIndex.Two), GamePad.GetState(PlayerIndex.Three), GamePad.GetState(PlayerIndex.Four)));
+        }
+
+        /// <summary>
+        /// Records a key-down event of the window, for the next Update.
+        /// </summary>
+        internal static void KeyPressed(Keys key)
+        {
+            _keysPressed.Add(key);
         }
 
         internal static void Update(InputState state)
