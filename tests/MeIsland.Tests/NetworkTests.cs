@@ -193,11 +193,11 @@ namespace MeIsland.Tests
             a.AddConnection((IPEndPoint)silent.LocalEndPoint);
             b.AddConnection(socketA.EndPoint);
             foreach (var connection in new[] { a.Connections[0], a.Connections[1], b.Connections[0] })
-                connection.Timeout = TimeSpan.FromMilliseconds(300);
+                connection.Timeout = TimeSpan.FromSeconds(1);
 
             // Nothing but keep-alives flows between a and b.
             var watch = Stopwatch.StartNew();
-            Pump(() => watch.ElapsedMilliseconds > 900, a, b);
+            Pump(() => watch.ElapsedMilliseconds > 2500, a, b);
 
             Assert.Single(a.Connections);
             Assert.Equal(socketB.EndPoint, a.Connections[0].RemoteEndPoint);

@@ -1,0 +1,49 @@
+using System;
+using MeIsland.Actors;
+using MeIsland.Repositories;
+using Xunit;
+
+namespace MeIsland.Tests
+{
+    /// <summary>
+    /// The battle world and actor assets, played in the real game (needs a display: Xvfb here).
+    /// </summary>
+    public class WorldTests
+    {
+        [Fact]
+        public void EveryActorLoadsAndEveryBattleWorldGetsItsPlayersOntoItsGround()
+        {
+            using (var game = GameTests.NewGame())
+            {
+                game.RunOneFrame();
+                foreach (ActorType type in Enum.GetValues(typeof(ActorType)))
+                {
+                    if (type != ActorType.None)
+                        Assert.Equal(type, game.ActorRepository.Create(type).Type);
+                }
+
+                game.Configuration.Network.Port = 55613;
+                game.Configuration.Network.DiscoveryAddress = "127.0.0.1";
+                game.Configuration.Rules.AIPlayers = 2;
+                game.Host(0);
+                for (byte id = 0; id < 7; id++)
+                {
+                    if (id > 0)
+                    {
+                        var networkGame = game.BattleScene.NetworkGame;
+                        networkGame.DestroyAllActors();
+                        networkGame.RemoveAllPlayers();
+                        networkGame.ChangeWorld(id);
+                    }
+                    var world = game.BattleScene.World;
+                    // Sport runs Rock League, which has no AI players: its rock ball comes to rest on the pitch.
+                    if (id == 5)
+                        GameTests.RunUntil(game, () => world.PhysicsActors.Exists(a => a is RockBall && a.IsOnGround), 600);
+                    else
+                        GameTests.RunUntil(game, () => world.Cavemen.Count == 2 && world.Cavemen.TrueForAll(c => c.IsOnGround), 900);
+                    Assert.NotEmpty(world.Platforms);
+                }
+            }
+        }
+    }
+}
