@@ -180,8 +180,8 @@ namespace MeIsland.Actors
                 {
                     if (NetworkGame.IsServer)
                     {
-                        // A stomp drop zeroes the caveman's control factor.
-                        if (input.Stomp.IsPressed)
+                        // A stomp drop zeroes the caveman's control factor, once the Dax holds its caveman.
+                        if (input.Stomp.IsPressed && _caveman != null)
                         {
                             _caveman.ControlFactor = 0;
                         }
