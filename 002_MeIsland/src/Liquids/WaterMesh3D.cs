@@ -198,7 +198,7 @@ namespace MeIsland.Liquids
             Effect.FogStart = FogStart + cameraZ;
             Effect.FogEnd = FogEnd + cameraZ;
 
-            Effect.Techniques[0].Passes[0].Apply();
+            Effect.CurrentTechnique.Passes[0].Apply();
         }
 
         private void ComputeVertices(WaterMesh3DPart part)
