@@ -186,5 +186,27 @@ namespace MeIsland.Tests
                 RunUntil(game, () => game.SceneManager.CurrentScene == game.BattleScene, 120);
             }
         }
+
+        [Fact]
+        public void HostWithEmptiedMaxPlayersBoxAcceptsARemotePlayer()
+        {
+            using (var game = NewGame())
+            {
+                game.RunOneFrame();
+                game.Configuration.Network.Port = 55615;
+                game.Configuration.Network.DiscoveryAddress = "127.0.0.1";
+                // The host screen saves an emptied max players box as 0, shown as "No Limit".
+                game.Configuration.Rules.MaxPlayers = 0;
+                game.Host(0);
+                var lobby = new MeIsland.Net.NetworkLobby(game.NetworkAppName);
+                MeIsland.Net.ClientGame client = null;
+                lobby.ConnectionAccepted += (peer, machineId, worldId) => client = new MeIsland.Net.ClientGame(game, peer, machineId);
+                lobby.ConnectToServer("127.0.0.1", 55615);
+                var frame = new GameTime(TimeSpan.Zero, TimeSpan.FromMilliseconds(16));
+                RunUntil(game, () => { lobby.Update(frame); return client != null; }, 300);
+                client.Join(new MeIsland.Net.NetworkPlayer(0, 0, "Remote", true, 0) { Customizations = game.CustomizationRepository.GetByIds(new byte[0]) });
+                RunUntil(game, () => { client.Peer.Begin(); client.Peer.End(); return game.BattleScene.NetworkGame.NetworkPlayers.Exists(p => p.Name == "Remote"); }, 300);
+            }
+        }
     }
 }

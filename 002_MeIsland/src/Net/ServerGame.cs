@@ -256,7 +256,7 @@ namespace MeIsland.Net
             // customizationIds
             var ids = NetworkMessageHelper.ReadByteArray(im);
             // Ignore joins once the game is full
-            if (NetworkPlayers.Count >= Game.Configuration.Rules.MaxPlayers) return;
+            if (Game.Configuration.Rules.MaxPlayers > 0 && NetworkPlayers.Count >= Game.Configuration.Rules.MaxPlayers) return;
             // Create NetworkPlayer
             var player = new NetworkPlayer(playerId, playerIndex, name, false, 0, false);
             player.NetworkGame = this;
