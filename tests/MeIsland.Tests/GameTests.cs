@@ -208,5 +208,77 @@ namespace MeIsland.Tests
                 RunUntil(game, () => { client.Peer.Begin(); client.Peer.End(); return game.BattleScene.NetworkGame.NetworkPlayers.Exists(p => p.Name == "Remote"); }, 300);
             }
         }
+
+        /// <summary>
+        /// Hosts a battle on the given world with two AI players (club: they walk and jump, never swing) and a winning score of 1.
+        /// </summary>
+        static BattleScene HostBattle(MainGame game, byte worldId, int port)
+        {
+            RunUntil(game, () => game.SceneManager.CurrentScene is TitleScene, 600);
+            game.Configuration.Network.Port = port;
+            game.Configuration.Network.DiscoveryAddress = "127.0.0.1";
+            var rules = game.Configuration.Rules;
+            rules.GameType = MeIsland.Rules.GameRulesType.MeIsland;
+            (rules.AIPlayers, rules.WinningScore, rules.Time, rules.DefaultWeapon, rules.IsTeamGame, rules.WorldId) = (2, 1, 5, 1, false, worldId);
+            game.Host(worldId);
+            var scene = game.BattleScene;
+            // The AI players ride in on their Dax and are dropped on the island.
+            RunUntil(game, () => scene.NetworkGame.NetworkPlayers.Count == 2 && scene.NetworkGame.NetworkPlayers.TrueForAll(p => p.Caveman != null && p.Dax == null), 900);
+            return scene;
+        }
+
+        /// <summary>
+        /// Runs the battle in 100 ms steps through the new-match countdown until the next match's scene is loaded.
+        /// </summary>
+        static BattleScene RunToNextMatch(MainGame game, BattleScene scene)
+        {
+            for (int i = 0; i < 300 && game.BattleScene == scene; i++)
+                scene.Update(new GameTime(TimeSpan.Zero, TimeSpan.FromMilliseconds(100)));
+            Assert.NotSame(scene, game.BattleScene);
+            game.RunOneFrame();
+            return game.BattleScene;
+        }
+
+        [Fact]
+        public void FreeForAllKnockOutScoresForTheHitterAndTheWinningScoreStartsTheNextWorld()
+        {
+            using (var game = NewGame())
+            {
+                var scene = HostBattle(game, 0, 55691);
+                var players = scene.NetworkGame.NetworkPlayers;
+                var (hitter, target) = (players[0], players[1]);
+                target.Caveman.SetHitBy(hitter.PlayerId);
+                target.Caveman.SetPosition(new Vector2(640, scene.World.Bounds.Max.Y + 300));
+                RunUntil(game, () => hitter.Score == 1, 5);
+                Assert.Equal(0, target.Score);
+                // The winner alone is framed; the next match is on the next world.
+                Assert.Equal(new MeIsland.Actors.PhysicsActor[] { hitter.Caveman }, scene.ZoomManager.Actors);
+                Assert.Equal(1, RunToNextMatch(game, scene).WorldId);
+                scene.NetworkGame.Peer.Socket.Close();
+            }
+        }
+
+        [Fact]
+        public void RockLeagueTeamsAIGoalOnTheScoreBoardEndsTheMatchAndStartsTheNext()
+        {
+            using (var game = NewGame())
+            {
+                var scene = HostBattle(game, 5, 55692);
+                var network = scene.NetworkGame;
+                Assert.IsType<MeIsland.Rules.RockLeagueRules>(network.GameRules);
+                Assert.True(network.GameRules.IsTeamGame);
+                network.ChangeTeam(network.NetworkPlayers[0].PlayerId, 1);
+                network.ChangeTeam(network.NetworkPlayers[1].PlayerId, 2);
+                MeIsland.Actors.RockBall ball = null;
+                RunUntil(game, () => (ball = (MeIsland.Actors.RockBall)network.Actors.Find(a => a is MeIsland.Actors.RockBall)) != null, 600);
+                // A ball that falls off the right side is a goal for blue.
+                ball.SetPosition(new Vector2(1500, scene.World.Bounds.Max.Y + 300));
+                var board = Bismuth.Framework.SceneGraph.NodeTree.Find<MeIsland.Actors.ScoreBoard>(scene.World);
+                RunUntil(game, () => board.ScoreCounterBlue.Value == 1, 5);
+                Assert.Equal(0, board.ScoreCounterOrange.Value);
+                Assert.IsType<MeIsland.Rules.RockLeagueRules>(RunToNextMatch(game, scene).NetworkGame.GameRules);
+                scene.NetworkGame.Peer.Socket.Close();
+            }
+        }
     }
 }

@@ -530,7 +530,7 @@ namespace MeIsland.Rules
                 if (_winnerPlayer == null)
                 {
                     // The world is updated before the lookup is run.
-                    _world.Update(gameTime);
+                    NodeTree.Update(_world, gameTime);
                     Winner(_networkGame.FindPlayer(_winnerPlayerId));
                 }
 
@@ -539,7 +539,7 @@ namespace MeIsland.Rules
             else
             {
                 UpdateLocalPlayers(gameTime);
-                _world.Update(gameTime);
+                NodeTree.Update(_world, gameTime);
                 UpdateDestroy();
 
                 UpdateLeadingPlayer();

@@ -50,6 +50,8 @@ namespace MeIsland.Rules {
         /// spawn, -1 means the countdown is finished and nothing is drawn.
         /// </summary>
         private int _rockBallCountDown = 3;
+        private readonly System.Collections.Generic.List<AI.CavemanAI> _aiPlayers = new System.Collections.Generic.List<AI.CavemanAI>();
+        private readonly Timer _aiPlayerJoinTimer = new Timer(500, true);
 
         private int _scoreBlue;
         private int _scoreOrange;
@@ -189,6 +191,8 @@ namespace MeIsland.Rules {
             _winnerTeam = _scoreBlue > _scoreOrange ? (byte)1 : (byte)2;
             MusicNames.Play("Winner");
             MainGame.Instance.SoundManager.PlayCue("WhistleStop");
+            // The next match is played on the same world, announced like in the other rules.
+            _networkGame.NewMatch((byte)_game.Configuration.Rules.WorldId, 20);
         }
 
         /// <summary>
@@ -404,7 +408,16 @@ namespace MeIsland.Rules {
         }
 
         private void UpdateAI(GameTime gameTime) {
-
+            // AI players join one per half second until AIPlayers is reached, as in the other rules.
+            if (_aiPlayers.Count < AIPlayers && _world.Platforms.Count > 0 && _aiPlayerJoinTimer.Tick(gameTime)) {
+                NetworkPlayer player = AI.AIPlayerFactory.Create(_aiPlayers.Count + 4);
+                _aiPlayers.Add(new AI.CavemanAI(_world, player));
+                player.HasJoined = true;
+                _networkGame.Join(player);
+            }
+            for (int i = 0; i < _aiPlayers.Count; i++) {
+                _aiPlayers[i].Update(gameTime);
+            }
         }
 
         private void UpdatePanels(GameTime gameTime) {

@@ -124,7 +124,8 @@ namespace MeIsland.Scenes
                 NetworkGame.GameRules = new RockLeagueRules(this);
             }
 
-            NetworkGame.GameRules.IsTeamGame = Game.Configuration.Rules.IsTeamGame;
+            // Rock League is always a team game; the other rules take the setting.
+            NetworkGame.GameRules.IsTeamGame |= Game.Configuration.Rules.IsTeamGame;
             NetworkGame.GameRules.WinningScore = Game.Configuration.Rules.WinningScore;
             NetworkGame.GameRules.Time = Game.Configuration.Rules.Time;
             NetworkGame.GameRules.MaxPlayers = Game.Configuration.Rules.MaxPlayers;
