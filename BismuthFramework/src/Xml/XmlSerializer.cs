@@ -1,3 +1,4 @@
+using System;
 using System.IO;
 using System.Xml.Linq;
 
@@ -32,11 +33,13 @@ namespace Bismuth.Framework.Xml
         }
 
         /// <summary>
-        /// Paths written with Windows separators ("Content\Input\X.xml") also work elsewhere.
+        /// Paths written with Windows separators ("Content\Input\X.xml") also work elsewhere; relative
+        /// paths start at the executable's folder, like the content manager's, whatever the working folder.
         /// </summary>
         private static string NormalizePath(string path)
         {
-            return path.Replace('\\', Path.DirectorySeparatorChar).Replace('/', Path.DirectorySeparatorChar);
+            path = path.Replace('\\', Path.DirectorySeparatorChar).Replace('/', Path.DirectorySeparatorChar);
+            return Path.Combine(AppContext.BaseDirectory, path);
         }
     }
 }
