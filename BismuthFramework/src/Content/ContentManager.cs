@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using System.Xml.Linq;
 using Bismuth.Framework.Sprites;
 using Bismuth.Framework.Xml;
@@ -16,8 +15,7 @@ namespace Bismuth.Framework.Content
     /// Effect from name.mgfx, anything else through XNA (.xnb). "Sheet#Frame" is one frame of a
     /// sheet. Assets are cached per name; Load(name, true) re-reads XML assets into a new instance.
     /// After an XML asset is read, LoadContent(this) is called on every object read from it that
-    /// implements ILoadContent or has a public LoadContent(IContentManager) method, children before
-    /// parents (Caveman.LoadContent binds weapons that their own LoadContent has set up).
+    /// implements ILoadContent, children before parents (Caveman.LoadContent binds weapons that their own LoadContent has set up).
     /// </summary>
     public class ContentManager : Microsoft.Xna.Framework.Content.ContentManager, IContentManager
     {
@@ -106,19 +104,11 @@ namespace Bismuth.Framework.Content
             if (!unique)
                 LoadedAssets[name] = asset;
 
-            var arguments = new object[] { this };
             foreach (object created in reader.CreatedObjects)
             {
                 var loadContent = created as ILoadContent;
                 if (loadContent != null)
-                {
                     loadContent.LoadContent(this);
-                    continue;
-                }
-                MethodInfo method = created.GetType().GetMethod("LoadContent", BindingFlags.Public | BindingFlags.Instance,
-                    null, new[] { typeof(IContentManager) }, null);
-                if (method != null)
-                    method.Invoke(created, BindingFlags.DoNotWrapExceptions, null, arguments, null);
             }
             return Cast<T>(asset, name);
         }

@@ -8,8 +8,8 @@ namespace Bismuth.Framework.Xml
     /// Reads and writes objects of type T as XML files. Format (the same one the content manager reads):
     /// the root element is the type's simple class name (ArrayOfX for X[] or List&lt;X&gt;); an
     /// attribute or a child element named after a public property or field sets it; simple values are
-    /// text (numbers and bool in invariant culture, enums by name, Vector2 "x y", Vector3 "x y z",
-    /// Point "x y", Rectangle "x y w h", Color "r g b [a]" or a colour name, BoundingBox2
+    /// text (numbers and bool in invariant culture, enums by name, Vector2 "x y",
+    /// Rectangle "x y w h", Color "r g b [a]" or a colour name, BoundingBox2
     /// "minX minY maxX maxY"); a collection member's child elements are its items (simple items as
     /// e.g. &lt;Keys&gt;Space&lt;/Keys&gt;, objects by type name); an object member's element is the object
     /// itself (its attributes and children are the object's members) or holds one element naming a

@@ -149,16 +149,14 @@ namespace Bismuth.Framework.Xml
         }
 
         /// <summary>
-        /// True for types written as text: strings, numbers, bool, enums, Vector2/3, Point,
-        /// Rectangle, Color, BoundingBox2, TimeSpan, Guid and their nullable forms.
+        /// True for types written as text: strings, numbers, bool, enums, Vector2, Rectangle, Color,
+        /// BoundingBox2 and their nullable forms.
         /// </summary>
         public static bool IsSimple(Type type)
         {
             type = Nullable.GetUnderlyingType(type) ?? type;
-            return type.IsPrimitive || type.IsEnum || type == typeof(string) || type == typeof(decimal)
-                || type == typeof(Vector2) || type == typeof(Vector3) || type == typeof(Point)
-                || type == typeof(Rectangle) || type == typeof(Color) || type == typeof(TimeSpan)
-                || type == typeof(Guid) || type.FullName == "Bismuth.Framework.BoundingBox2";
+            return type.IsPrimitive || type.IsEnum || type == typeof(string) || type == typeof(Vector2)
+                || type == typeof(Rectangle) || type == typeof(Color) || type.FullName == "Bismuth.Framework.BoundingBox2";
         }
 
         public static object Parse(string text, Type type)
@@ -172,11 +170,7 @@ namespace Bismuth.Framework.Xml
                 return Enum.Parse(type, text);
             if (type == typeof(bool))
                 return bool.Parse(text);
-            if (type == typeof(TimeSpan))
-                return TimeSpan.Parse(text, c);
-            if (type == typeof(Guid))
-                return Guid.Parse(text);
-            if (type.IsPrimitive || type == typeof(decimal))
+            if (type.IsPrimitive)
                 return Convert.ChangeType(text, type, c);
             if (type == typeof(Color))
             {
@@ -188,10 +182,6 @@ namespace Bismuth.Framework.Xml
                 .Select(s => float.Parse(s, NumberStyles.Float, c)).ToArray();
             if (type == typeof(Vector2) && (n.Length == 1 || n.Length == 2))
                 return n.Length == 1 ? new Vector2(n[0]) : new Vector2(n[0], n[1]);
-            if (type == typeof(Vector3) && n.Length == 3)
-                return new Vector3(n[0], n[1], n[2]);
-            if (type == typeof(Point) && n.Length == 2)
-                return new Point((int)n[0], (int)n[1]);
             if (type == typeof(Rectangle) && n.Length == 4)
                 return new Rectangle((int)n[0], (int)n[1], (int)n[2], (int)n[3]);
             if (type == typeof(Color) && (n.Length == 3 || n.Length == 4))
@@ -208,10 +198,6 @@ namespace Bismuth.Framework.Xml
                 return (bool)value ? "true" : "false";
             if (value is Vector2)
                 return Join(((Vector2)value).X, ((Vector2)value).Y);
-            if (value is Vector3)
-                return Join(((Vector3)value).X, ((Vector3)value).Y, ((Vector3)value).Z);
-            if (value is Point)
-                return Join(((Point)value).X, ((Point)value).Y);
             if (value is Rectangle)
             {
                 var r = (Rectangle)value;
