@@ -36,11 +36,7 @@ namespace MeIsland.Tests
                         networkGame.ChangeWorld(id);
                     }
                     var world = game.BattleScene.World;
-                    // Sport runs Rock League, which has no AI players: its rock ball comes to rest on the pitch.
-                    if (id == 5)
-                        GameTests.RunUntil(game, () => world.PhysicsActors.Exists(a => a is RockBall && a.IsOnGround), 600);
-                    else
-                        GameTests.RunUntil(game, () => world.Cavemen.Count == 2 && world.Cavemen.TrueForAll(c => c.IsOnGround), 900);
+                    GameTests.RunUntil(game, () => world.Cavemen.Count == 2 && world.Cavemen.TrueForAll(c => c.IsOnGround), 900);
                     Assert.NotEmpty(world.Platforms);
                 }
             }
