@@ -194,8 +194,8 @@ namespace MeIsland
             var size = new Vector2(vp.Width, vp.Height) * 0.5f;
 
             // fixed debug transform relative to target screen
-            _transformMatrix = Matrix.CreateTranslation(size.X, size.Y, 0f) *
-                               Matrix.CreateScale(0.5f, 0.5f, 1f);
+            _transformMatrix = Matrix.CreateScale(0.5f, 0.5f, 1f) *
+                               Matrix.CreateTranslation(size.X, size.Y, 0f);
         }
 
         public void DrawDebug(PrimitiveBatch primitiveBatch)

@@ -245,15 +245,45 @@ namespace MeIsland.Tests
             using (var game = NewGame())
             {
                 var scene = HostBattle(game, 0, 55691);
-                var players = scene.NetworkGame.NetworkPlayers;
+                var network = scene.NetworkGame;
+                var players = network.NetworkPlayers;
                 var (hitter, target) = (players[0], players[1]);
+                // Shoes picked up and lost again leave the first ground speed.
+                hitter.Caveman.HasShoes = true;
+                game.RunOneFrame();
+                hitter.Caveman.HasShoes = false;
+                game.RunOneFrame();
+                Assert.Equal(225f, hitter.Caveman.GroundMovement.MaxSpeed);
+                // A boulder in the air over no platform, with none assigned, and a caveman of an unknown player.
+                var boulder = (MeIsland.Actors.PhysicsActor)game.ActorRepository.Create(ActorType.Boulder);
+                boulder.World = scene.World;
+                boulder.SetPosition(new Vector2(scene.World.Bounds.Min.X - 500, scene.World.Bounds.Min.Y));
+                boulder.FollowIsland(new GameTime(TimeSpan.Zero, TimeSpan.FromMilliseconds(16)));
+                network.Spawn(ActorType.Caveman, 200, Vector2.Zero, Vector2.Zero, 0f);
+                game.RunOneFrame();
+
                 target.Caveman.SetHitBy(hitter.PlayerId);
                 target.Caveman.SetPosition(new Vector2(640, scene.World.Bounds.Max.Y + 300));
                 RunUntil(game, () => hitter.Score == 1, 5);
                 Assert.Equal(0, target.Score);
                 // The winner alone is framed; the next match is on the next world.
                 Assert.Equal(new MeIsland.Actors.PhysicsActor[] { hitter.Caveman }, scene.ZoomManager.Actors);
-                Assert.Equal(1, RunToNextMatch(game, scene).WorldId);
+                var next = RunToNextMatch(game, scene);
+                Assert.Equal(1, next.WorldId);
+                // A winner that cannot be found still leads to the next match, here a team game
+                // with no winning score set, which a point does not end: the fallen caveman comes back.
+                (game.Configuration.Rules.IsTeamGame, game.Configuration.Rules.WinningScore) = (true, 0);
+                next.NetworkGame.Winner(200);
+                var teamGame = RunToNextMatch(game, next);
+                Assert.Equal(2, teamGame.WorldId);
+                RunUntil(game, () => players.Count == 2 && players.TrueForAll(p => p.Caveman != null && p.Dax == null), 900);
+                (hitter, target) = (players[0], players[1]);
+                if (hitter.Team == target.Team)
+                    network.ChangeTeam(target.PlayerId, (byte)(3 - hitter.Team));
+                target.Caveman.SetHitBy(hitter.PlayerId);
+                target.Caveman.SetPosition(new Vector2(640, teamGame.World.Bounds.Max.Y + 300));
+                RunUntil(game, () => hitter.Score == 1, 5);
+                RunUntil(game, () => target.Caveman != null, 300);
                 scene.NetworkGame.Peer.Socket.Close();
             }
         }

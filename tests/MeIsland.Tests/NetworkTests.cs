@@ -90,6 +90,8 @@ namespace MeIsland.Tests
             om.Write(-2.25);
             om.Write("Grüße");
             om.Write(new Vector2(3, -4));
+            MeIsland.Net.NetworkMessageHelper.Write(om, new Version(1, 2));
+            MeIsland.Net.NetworkMessageHelper.Write(om, new Version(1, 2, 3));
             om.Write("");
             a.SendMessage(om, socketB.EndPoint);
             a.End();
@@ -105,6 +107,8 @@ namespace MeIsland.Tests
             Assert.Equal(-2.25, im.ReadDouble());
             Assert.Equal("Grüße", im.ReadString());
             Assert.Equal(new Vector2(3, -4), im.ReadVector2());
+            Assert.Equal(new Version(1, 2), MeIsland.Net.NetworkMessageHelper.ReadVersion(im));
+            Assert.Equal(new Version(1, 2, 3), MeIsland.Net.NetworkMessageHelper.ReadVersion(im));
             Assert.Equal("", im.ReadString());
             // ServerGame relies on a truncated message throwing.
             Assert.Throws<EndOfStreamException>(() => im.ReadByte());

@@ -5,6 +5,9 @@ using Bismuth.Framework.Physics;
 using Bismuth.Framework.Physics.VerletIntegration;
 using Bismuth.Framework.Physics.VerletIntegration.Constraints;
 using Bismuth.Framework.SceneGraph;
+using MeIsland.Actors;
+using MeIsland.Physics;
+using MeIsland.Physics.Colliders;
 using Microsoft.Xna.Framework;
 using Xunit;
 
@@ -100,6 +103,32 @@ namespace MeIsland.Tests
             RunTenSeconds();
             Assert.InRange(bodies[count - 1].PositionY, (count - 1) * segment - 1f, (count - 1) * segment + 0.01f);
             Assert.InRange(bodies[count - 1].PositionX, -1f, 1f);
+        }
+
+        private static T WithCollider<T>(T actor, float radius, float height, float rotation) where T : PhysicsActor
+        {
+            var collider = new CapsuleCollider { Name = "Collider", Radius = radius, Height = height };
+            collider.Transform.Rotation = rotation;
+            actor.Children.Add(collider);
+            actor.LoadContent(null);
+            return actor;
+        }
+
+        [Fact]
+        public void PlatformPushesATiltedActorTouchingWithItsLowerEndStraightUp()
+        {
+            // A flat platform from x -100 to 100 at y 0, and an actor capsule tilted so that its Min
+            // end, at (14.1, -15.9), is the lower one and sinks 4.1 into the platform's reach of 20.
+            var manager = new PlatformCollisionManager();
+            manager.Platforms.Add(WithCollider(new Platform(), 10f, 200f, -MathHelper.PiOver2));
+            var actor = WithCollider(new PhysicsActor(), 10f, 40f, MathHelper.ToRadians(135f));
+            actor.SetPosition(new Vector2(0f, -30f));
+            manager.Actors.Add(actor);
+
+            manager.Resolve(Frame);
+
+            Assert.Equal(0f, actor.Body.PositionX, 3);
+            Assert.Equal(-34.14f, actor.Body.PositionY, 2);
         }
     }
 }

@@ -1,6 +1,8 @@
 using System;
 using MeIsland.Actors;
+using MeIsland.Liquids;
 using MeIsland.Repositories;
+using Microsoft.Xna.Framework;
 using Xunit;
 
 namespace MeIsland.Tests
@@ -40,6 +42,14 @@ namespace MeIsland.Tests
                     Assert.NotEmpty(world.Platforms);
                 }
             }
+        }
+
+        [Fact]
+        public void KickerAndWaterUpdateBeforeTheirWorldAndContent()
+        {
+            var frame = new GameTime(TimeSpan.Zero, TimeSpan.FromMilliseconds(16));
+            new Kicker { Radius = 50f, Force = 500f }.Update(frame);
+            new WaterNode().Update(frame);
         }
     }
 }

@@ -514,8 +514,7 @@ namespace MeIsland.Actors
 
 		private void UpdateHasShoes()
 		{
-			// While shoes are worn these values are reassigned every frame. Without shoes, the
-			// ground MaxSpeed restored here (255) differs from the constructor's 225.
+			// While shoes are worn these values are reassigned every frame.
 			if (HasShoes)
 			{
 				_prevHasShoes = true;
@@ -526,7 +525,7 @@ namespace MeIsland.Actors
 			else if (_prevHasShoes)
 			{
 				_prevHasShoes = false;
-				GroundMovement = new MovementInfo { Acceleration = 60, MaxSpeed = 255 };
+				GroundMovement = new MovementInfo { Acceleration = 60, MaxSpeed = 225 };
 				MovementAnimations[MovementState.Run].Animation.Fps = 30f;
 				JumpStrength = 600;
 			}

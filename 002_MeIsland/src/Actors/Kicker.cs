@@ -28,8 +28,9 @@ namespace MeIsland.Actors
         public override void Update(GameTime gameTime)
         {
             // The parent world may not exist yet when Initialize runs, so the lookup is retried
-            // every frame.
+            // every frame, and nothing is kicked until it is found.
             if (_world == null) _world = NodeTree.FindParent<BattleWorld>(this);
+            if (_world == null) return;
 
             var decal = new BoundingCircle(Transform.WorldPosition, Radius);
 
@@ -42,7 +43,7 @@ namespace MeIsland.Actors
 
                 if (!capsule.Intersects(decal)) continue;
                 {
-                    MainGame.Instance.SoundManager.PlayCue("ball_hit");
+                    MainGame.Instance.SoundManager.PlayCue(Sound ?? "ball_hit");
                     var dif = capsule.Distance(decal);
                     // The velocity is replaced rather than added to, so any earlier motion is
                     // discarded; the direction is the inverse of the capsule-to-circle distance

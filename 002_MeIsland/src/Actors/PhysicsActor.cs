@@ -156,8 +156,8 @@ namespace MeIsland.Actors {
 				// Tilt fades with the gap to the platform: the weight reaches 0 when the gap
 				// beyond the summed radii is 200 units (200 * 0.005 = 1), and 100 units gives half
 				// the platform rotation. Overlap clamps to full weight.
-				if (UseGroundRotation) {
-					// Needs Platform to be set here, either earlier or by FindNearestPlatform.
+				// Needs Platform to be set, either earlier or by FindNearestPlatform.
+				if (UseGroundRotation && Platform != null) {
 					BoundingCapsule2 bcB = Platform.Collider.ToBoundingCapsule();
 					float radiiSum = bcA.Radius + bcB.Radius;
 					Vector2 diff = BoundingCapsule2.Distance(bcA, bcB);

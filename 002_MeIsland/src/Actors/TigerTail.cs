@@ -60,7 +60,7 @@ namespace MeIsland.Actors
                 _sprite.UpdateTeam(_owner);
             }
 
-            if (_owner.Platform != null)
+            if (_owner.Platform != null && _owner.Player != null)
             {
                 var capsule = _owner.Platform.Collider.ToBoundingCapsule();
                 // The capsule is shifted 10 units along the platform's perpendicular and given
@@ -86,7 +86,7 @@ namespace MeIsland.Actors
             VerletSimulators[0].UpdatePhysics(gameTime);
 
             // With no player, the tail lies on a flat floor 75 below the owner with sideways
-            // gravity, replacing the platform capsule set above.
+            // gravity, in place of the platform capsule.
             if (_owner.Player == null)
             {
                 float ground = ((Node)_owner).Transform.WorldPosition.Y + 75f;

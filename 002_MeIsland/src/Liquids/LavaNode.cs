@@ -131,7 +131,7 @@ namespace MeIsland.Liquids
             _waterSimulator.Update(gameTime);
             // Scrolls the texture 0.05 units per millisecond, 50 per second, independent of frame
             // rate.
-            _waterMesh.Pan -= (float)gameTime.ElapsedGameTime.TotalMilliseconds * 0.05f;
+            if (_waterMesh != null) _waterMesh.Pan -= (float)gameTime.ElapsedGameTime.TotalMilliseconds * 0.05f;
         }
 
         public void DrawBack(Vector2 cameraPosition, float cameraZoom)

@@ -120,7 +120,7 @@ namespace MeIsland.Liquids
         {
             _waterSimulator.Update(gameTime);
             // Texture pans 0.05 units per millisecond.
-            _waterMesh.Pan -= (float)gameTime.ElapsedGameTime.TotalMilliseconds * 0.05f;
+            if (_waterMesh != null) _waterMesh.Pan -= (float)gameTime.ElapsedGameTime.TotalMilliseconds * 0.05f;
         }
 
         public void DrawBack(Vector2 cameraPosition, float cameraZoom)

@@ -129,6 +129,7 @@ namespace MeIsland.Liquids
         public override void Update(GameTime gameTime)
         {
             _waterSimulator.Update(gameTime);
+            if (_waterMesh == null) return;
             _waterMesh.Pan -= (float)gameTime.ElapsedGameTime.TotalMilliseconds * 0.05f;
             // The phase runs backward at 0.006 per millisecond, so one full swell cycle takes
             // about 1047 ms.

@@ -384,8 +384,8 @@ namespace MeIsland.Liquids
 
         private void AllocateNormalBuffer()
         {
-            // Allocated once; its size is fixed by the first call's row count.
-            if (_normalBuffer == null)
+            // Allocated again whenever a part has more rows than the buffer holds.
+            if (_normalBuffer == null || _normalBuffer.Length < _vertexCountCol * _vertexCountRow * 2)
             {
                 _normalBuffer = new VertexPositionColor[_vertexCountCol * _vertexCountRow * 2];
 

@@ -49,7 +49,8 @@ namespace MeIsland.Net
         }
 
         /// <summary>
-        /// Four Int32 fields, read back in the same order by ReadVersion.
+        /// Four Int32 fields, read back in the same order by ReadVersion; an unset build or
+        /// revision goes as -1.
         /// </summary>
         public static void Write(this OutgoingMessage om, Version version)
         {
@@ -61,11 +62,9 @@ namespace MeIsland.Net
 
         public static Version ReadVersion(this IncomingMessage im)
         {
-            return new Version(
-                im.ReadInt32(),
-                im.ReadInt32(),
-                im.ReadInt32(),
-                im.ReadInt32());
+            int major = im.ReadInt32(), minor = im.ReadInt32(), build = im.ReadInt32(), revision = im.ReadInt32();
+            if (build < 0) return new Version(major, minor);
+            return revision < 0 ? new Version(major, minor, build) : new Version(major, minor, build, revision);
         }
     }
 }

@@ -78,9 +78,6 @@ namespace MeIsland.Physics
             // is not a collision.
             if (distance.LengthSquared() < totalRadius * totalRadius)
             {
-                // Coincident closest points would normalise to NaN, so an arbitrary axis is used
-                // to separate them.
-                if (distance == Vector2.Zero) distance = Vector2.UnitX;
                 a.Write(_positionInfoA);
                 b.Write(_positionInfoB);
                 Resolve(totalRadius, distance, _positionInfoA, _positionInfoB);
@@ -95,7 +92,9 @@ namespace MeIsland.Physics
         /// </summary>
         private void Resolve(float totalRadius, Vector2 direction, PositionInfo a, PositionInfo b)
         {
-            Vector2 normal = Vector2.Normalize(direction);
+            // Coincident closest points would normalise to NaN, so an arbitrary axis is used to
+            // separate them.
+            Vector2 normal = direction == Vector2.Zero ? Vector2.UnitX : Vector2.Normalize(direction);
             // Overlap vector: with totalRadius 10 and distance length 6, delta has length 4 along
             // the normal.
             Vector2 delta = normal * totalRadius - direction;
@@ -122,6 +121,11 @@ namespace MeIsland.Physics
 
         public void UpdateCollision(GameTime gameTime)
         {
+            // Reset once a pass, so an actor that touches nothing reports no location while one
+            // touched by any pair keeps it; later touching pairs overwrite earlier ones.
+            for (int i = 0; i < _actors.Count; i++)
+                _actors[i].Collider.CollisionLocation = -99f;
+
             for (int i = 0; i < _actors.Count; i++)
             {
                 for (int j = i + 1; j < _actors.Count; j++)
@@ -137,10 +141,6 @@ namespace MeIsland.Physics
             BoundingCapsule2 colliderB = b.Collider.ToBoundingCapsule();
             float totalRadius = colliderA.Radius + colliderB.Radius;
 
-            // Reset before the test so a pair that stops touching reports no location; later pairs
-            // overwrite earlier ones.
-            a.Collider.CollisionLocation = -99f;
-            b.Collider.CollisionLocation = -99f;
             DistanceInfo distanceInfo = BoundingCapsule2.DistanceInfo(colliderA, colliderB);
             Vector2 direction = distanceInfo.Distance;
 

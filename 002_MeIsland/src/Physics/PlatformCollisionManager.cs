@@ -51,7 +51,6 @@ namespace MeIsland.Physics
                 // vertically, so it does not slide down slopes.
                 if (0f < distanceInfo.Location2 && distanceInfo.Location2 < 1f)
                 {
-                    var lineA = new Line2(colliderA.Max, colliderA.Max + new Vector2(0f, 1f));
                     var lineB = new Line2(colliderB.Min, colliderB.Max);
                     float offset = totalRadius;
                     Vector2 point;
@@ -72,6 +71,7 @@ namespace MeIsland.Physics
                     lineB.Translate(offset);
                     // Intersects a vertical line through the actor end with the platform line
                     // shifted by totalRadius to find where that end should rest.
+                    var lineA = new Line2(point, point + new Vector2(0f, 1f));
                     Vector2 delta = point - lineA.Intersection(lineB);
                     a.Body.Position -= delta;
                 }
@@ -86,6 +86,11 @@ namespace MeIsland.Physics
 
         public void UpdateCollision(GameTime gameTime)
         {
+            // Locations are reset once a pass, so a collider touched by any pair keeps its
+            // location.
+            for (int j = 0; j < _platforms.Count; j++)
+                _platforms[j].Collider.CollisionLocation = -99f;
+
             for (int i = 0; i < Actors.Count; i++)
             {
                 PhysicsActor actor = Actors[i];
@@ -93,6 +98,7 @@ namespace MeIsland.Physics
                 // raises the landing and leaving events only on change.
                 bool actorIsOnGround = actor.IsOnGround;
                 actor.IsOnGround = false;
+                actor.Collider.CollisionLocation = -99f;
                 for (int j = 0; j < _platforms.Count; j++)
                 {
                     UpdateCollision(actor, _platforms[j]);
@@ -116,8 +122,6 @@ namespace MeIsland.Physics
             BoundingCapsule2 colliderB = b.Collider.ToBoundingCapsule();
             float totalRadius = colliderA.Radius + colliderB.Radius;
 
-            a.Collider.CollisionLocation = -99f;
-            b.Collider.CollisionLocation = -99f;
             DistanceInfo distanceInfo = BoundingCapsule2.DistanceInfo(colliderA, colliderB);
             Vector2 direction = distanceInfo.Distance;
 

@@ -165,10 +165,10 @@ namespace MeIsland.Rules
 
             if (IsTeamGame)
             {
-                // In a team game the win test uses the team total, and unlike the solo path it
-                // also runs when WinningScore is zero or less.
+                // In a team game the win test uses the team total; as on the solo path, a
+                // WinningScore of zero or less turns it off.
                 var team = _teamScorePanel.GetTeamFor(player);
-                hasWinner = team.Score >= WinningScore;
+                hasWinner = WinningScore > 0 && team.Score >= WinningScore;
             }
             else if (WinningScore > 0)
                 hasWinner = player.Score >= WinningScore;
@@ -192,8 +192,8 @@ namespace MeIsland.Rules
         }
 
         /// <summary>
-        /// The world rotation and the new match run only when the winner still has a caveman on
-        /// screen.
+        /// The winner is framed when it still has a caveman on screen; the world rotation and the
+        /// new match run in every case.
         /// </summary>
         public void Winner(MeIsland.Net.NetworkPlayer target)
         {
@@ -210,12 +210,6 @@ namespace MeIsland.Rules
                     target.Caveman.ZoomBox = new Bismuth.Framework.BoundingBox2(-140.0f, -140.0f, 140.0f, 140.0f);
                     _scene.ZoomManager.ActorBox = new Bismuth.Framework.BoundingBox2(-140.0f, -140.0f, 140.0f, 140.0f);
                     _scene.ZoomManager.Actors.Add(target.Caveman);
-
-                    _game.Configuration.Rules.WorldId += 1;
-                    // Worlds rotate through ids 0 to 4; for example after 4 comes 0.
-                    if (_game.Configuration.Rules.WorldId > 4)
-                        _game.Configuration.Rules.WorldId = 0;
-                    _networkGame.NewMatch((byte)_game.Configuration.Rules.WorldId, 20);
                 }
                 _winnerPlayer = target;
                 _winnerPlayerId = target.PlayerId;
@@ -227,6 +221,12 @@ namespace MeIsland.Rules
                 _winnerPlayer = new MeIsland.Net.NetworkPlayer(255, 0, "Unknown", false, 0, false);
                 _winnerPlayerId = 255;
             }
+
+            _game.Configuration.Rules.WorldId += 1;
+            // Worlds rotate through ids 0 to 4; for example after 4 comes 0.
+            if (_game.Configuration.Rules.WorldId > 4)
+                _game.Configuration.Rules.WorldId = 0;
+            _networkGame.NewMatch((byte)_game.Configuration.Rules.WorldId, 20);
         }
 
         /// <summary>
@@ -273,6 +273,9 @@ namespace MeIsland.Rules
             {
                 var caveman = (MeIsland.Actors.Caveman)actor;
                 var player = _networkGame.FindPlayer(caveman.OwnerId);
+                // A caveman of a player that is not known (any more) is left out of the world.
+                if (player == null)
+                    return;
                 player.Caveman = caveman;
                 caveman.Player = player;
                 caveman.HasHelmet = true;
@@ -322,7 +325,9 @@ namespace MeIsland.Rules
             if (actor is MeIsland.Actors.Caveman)
             {
                 var caveman = (MeIsland.Actors.Caveman)actor;
-                // Player must already be set on the caveman, which happens in Spawn.
+                // Player is set on the caveman in Spawn, unless Spawn left it out of the world.
+                if (caveman.Player == null)
+                    return;
                 caveman.Player.Caveman = null;
                 _scene.ZoomManager.Actors.Remove(actor);
 

@@ -234,8 +234,10 @@ namespace MeIsland.Rules {
             if (actor is Caveman) {
                 Caveman caveman = (Caveman) actor;
                 NetworkPlayer player = _networkGame.FindPlayer(caveman.OwnerId);
-                // FindPlayer is used without a null check here, unlike the Dax branch, so a
-                // Caveman is expected to have a known owner.
+                // A caveman of a player that is not known (any more) is left out of the world.
+                if (player == null) {
+                    return;
+                }
                 player.Caveman = caveman;
                 caveman.Player = player;
                 caveman.HasHelmet = true;
@@ -279,6 +281,10 @@ namespace MeIsland.Rules {
         private void Destroy(NetworkActor actor) {
             if (actor is Caveman) {
                 Caveman caveman = (Caveman) actor;
+                // Spawn left a caveman without a player out of the world.
+                if (caveman.Player == null) {
+                    return;
+                }
                 caveman.Player.Caveman = null;
                 _scene.ZoomManager.Actors.Remove(actor);
                 // If the caveman is not in the world's caveman list, it is taken to be held by its

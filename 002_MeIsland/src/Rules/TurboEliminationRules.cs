@@ -191,12 +191,6 @@ namespace MeIsland.Rules
                     target.Caveman.ZoomBox = new BoundingBox2(-140, -140, 140, 140);
                     _scene.ZoomManager.ActorBox = new BoundingBox2(-140, -140, 140, 140);
                     _scene.ZoomManager.Actors.Add(target.Caveman);
-                    // The world id cycles through 0 to 4, and the next match is announced with 20
-                    // seconds on its panel.
-                    _game.Configuration.Rules.WorldId += 1;
-                    if (_game.Configuration.Rules.WorldId > 4)
-                        _game.Configuration.Rules.WorldId = 0;
-                    _networkGame.NewMatch((byte)_game.Configuration.Rules.WorldId, 20);
                 }
                 _winnerPlayer = target;
                 _winnerPlayerId = target.PlayerId;
@@ -208,6 +202,13 @@ namespace MeIsland.Rules
                 _winnerPlayer = new NetworkPlayer(255, 0, "Unknown", false, 0, false);
                 _winnerPlayerId = 255; // playerid, means draw!
             }
+
+            // The world id cycles through 0 to 4, and the next match is announced with 20
+            // seconds on its panel.
+            _game.Configuration.Rules.WorldId += 1;
+            if (_game.Configuration.Rules.WorldId > 4)
+                _game.Configuration.Rules.WorldId = 0;
+            _networkGame.NewMatch((byte)_game.Configuration.Rules.WorldId, 20);
         }
 
         /// <summary>
@@ -255,6 +256,9 @@ namespace MeIsland.Rules
             {
                 var caveman = (Caveman)actor;
                 var player = _networkGame.FindPlayer(caveman.OwnerId);
+                // A caveman of a player that is not known (any more) is left out of the world.
+                if (player == null)
+                    return;
                 player.Caveman = caveman;
                 caveman.Player = player;
                 caveman.SetHitBy(caveman.OwnerId);
@@ -308,6 +312,9 @@ namespace MeIsland.Rules
             if (actor is Caveman)
             {
                 var caveman = (Caveman)actor;
+                // Spawn left a caveman without a player out of the world.
+                if (caveman.Player == null)
+                    return;
                 caveman.Player.Caveman = null;
                 _scene.ZoomManager.Actors.Remove(actor);
                 // A caveman still carried by its dax is not in the world's caveman list, so it is

@@ -122,7 +122,10 @@ namespace MeIsland.Actors.Weapons
                     if (!Owner.IgnoreInput && State != BoneState.Swing)
                     {
                         if (_isPressed)
+                        {
                             State = BoneState.Swing;
+                            _attackPower = 1f;
+                        }
                     }
                 }
             }
@@ -137,8 +140,8 @@ namespace MeIsland.Actors.Weapons
 
         public void UpdateAttack(GameTime gameTime)
         {
-            // _attackPower is never set in this class, so damage is applied only when something
-            // else raises it. It is cleared after one pass, so each raise hits at most once.
+            // _attackPower is raised when a swing starts and cleared after one pass, so each swing
+            // hits at most once.
             if (_attackPower > 0)
             {
                 MainGame.Instance.SoundManager.PlayCue("swing");

@@ -103,14 +103,15 @@ namespace MeIsland.Actors.Weapons
                         a.IsCollisionEnabled &&
                         bc.Intersects(a.Collider.ToBoundingCapsule()))
                     {
-                        // The impact velocity is kept before stopping, so later hits in the same
-                        // loop see zero and the last match wins the id.
+                        // The impact velocity is kept before stopping; the first match is the
+                        // one hit.
                         velocity = Body.Velocity;
                         Body.Velocity = Vector2.Zero;
                         _isReturning = true;
                         _hasHit = true;
 
                         _hitActorId = a.NetworkId;
+                        break;
                     }
                 }
             }
