@@ -102,7 +102,7 @@ namespace MeIsland.Net
                         ReadGameRules(im);
                         break;
                     case MessageType.NewMatch:
-                        ReadNewRound(im);
+                        ReadNewMatch(im);
                         break;
                 }
             }
@@ -260,9 +260,9 @@ namespace MeIsland.Net
 
         private void ReadChangeWorld(IncomingMessage im)
         {
-            // read the new world type
-            byte worldTypeId = im.ReadByte();
-            RaiseChangeWorld(worldTypeId);
+            // read the new world id
+            byte worldId = im.ReadByte();
+            RaiseChangeWorld(worldId);
         }
 
         private void ReadChangeTeam(IncomingMessage im)
@@ -276,24 +276,22 @@ namespace MeIsland.Net
 
         private void ReadScore(IncomingMessage im)
         {
-            byte playerId = im.ReadByte();
-            // Score travels as a single byte, so values above 255 cannot be represented in this
-            // message.
-            byte score = im.ReadByte();
-            RaiseScore(playerId, score);
+            byte targetPlayerId = im.ReadByte();
+            byte otherPlayerId = im.ReadByte();
+            RaiseScore(targetPlayerId, otherPlayerId);
         }
 
         private void ReadWinner(IncomingMessage im)
         {
-            byte teamId = im.ReadByte();
-            RaiseWinner(teamId);
+            byte playerId = im.ReadByte();
+            RaiseWinner(playerId);
         }
 
-        private void ReadNewRound(IncomingMessage im)
+        private void ReadNewMatch(IncomingMessage im)
         {
-            byte worldTypeId = im.ReadByte();
-            int seed = im.ReadInt32();
-            RaiseNewMatch(worldTypeId, seed);
+            byte worldId = im.ReadByte();
+            int seconds = im.ReadInt32();
+            RaiseNewMatch(worldId, seconds);
         }
     }
 

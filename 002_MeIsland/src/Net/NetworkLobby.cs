@@ -107,14 +107,14 @@ namespace MeIsland.Net
                     if (messageType == MessageType.ConnectionAccepted)
                     {
                         byte machineId = im.ReadByte();
-                        byte playerId = im.ReadByte();
+                        byte worldId = im.ReadByte();
                         // The server's endpoint becomes the only connection, which ClientGame
                         // later uses as Connections[0].
                         _peer.AddConnection(im.Sender);
 
                         if (ConnectionAccepted != null)
                         {
-                            ConnectionAccepted(_peer, machineId, playerId);
+                            ConnectionAccepted(_peer, machineId, worldId);
                         }
                     }
                     else if (messageType == MessageType.ConnectionRejected)

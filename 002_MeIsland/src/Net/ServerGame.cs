@@ -204,7 +204,7 @@ namespace MeIsland.Net
         private void SendAllActors(NetworkConnection connection)
         {
             for (int i = 0; i < Actors.Count; i++) {
-                SendAllActors(Actors[i], connection);
+                SendActor(Actors[i], connection);
             }
         }
 
@@ -212,7 +212,7 @@ namespace MeIsland.Net
         /// Sends one spawn message for a single actor; the layout must match the one Spawn
         /// broadcasts.
         /// </summary>
-        private void SendAllActors(INetworkActor actor, NetworkConnection connection)
+        private void SendActor(INetworkActor actor, NetworkConnection connection)
         {
             var om = Peer.CreateMessage();
             MessageHelper.Write(om, MessageType.ActorSpawn);
@@ -247,10 +247,10 @@ namespace MeIsland.Net
         {
             // machineId
             var machineId = im.ReadByte();
-            // playerId
-            var playerId = im.ReadByte();
             // playerIndex
             var playerIndex = im.ReadByte();
+            // team
+            var team = im.ReadByte();
             // name
             var name = im.ReadString();
             // customizationIds
@@ -258,9 +258,9 @@ namespace MeIsland.Net
             // Ignore joins once the game is full
             if (Game.Configuration.Rules.MaxPlayers > 0 && NetworkPlayers.Count >= Game.Configuration.Rules.MaxPlayers) return;
             // Create NetworkPlayer
-            var player = new NetworkPlayer(playerId, playerIndex, name, false, 0, false);
+            var player = new NetworkPlayer(playerIndex, team, name, false, 0, false);
             player.NetworkGame = this;
-            player.MachineId = (byte)client.MachineId;
+            player.MachineId = client.MachineId;
             player.PlayerId = (byte)_playerIdPool.Fetch();
             player.PlayerInput = Input.PlayerInput.CreateRemote();
 
@@ -323,8 +323,7 @@ namespace MeIsland.Net
                 _playerIdPool.Release(NetworkPlayers[i].PlayerId);
             }
             for (int i = 0; i < _clients.Count; i++) {
-                var client = _clients[i];
-                client.Players.Clear();
+                _clients[i].Players.Clear();
             }
             LocalPlayers.Clear();
             NetworkPlayers.Clear();
