@@ -11,12 +11,12 @@ namespace MeIsland.Actors
     public class CustomizationCollection
     {
         private readonly List<CustomizationItem> _items = new List<CustomizationItem>();
-        private readonly Caveman _owmer;
+        private readonly Caveman _owner;
         private bool _hasHelmet;
 
         public CustomizationCollection(Caveman owner)
         {
-            _owmer = owner;
+            _owner = owner;
         }
 
         public void Add(CustomizationItem item)
@@ -28,7 +28,7 @@ namespace MeIsland.Actors
             _items.Add(item);
 
             if (!IsHidden(item))
-                item.Add(_owmer);
+                item.Add(_owner);
         }
 
         public void AddRange(IEnumerable<CustomizationItem> items)
@@ -44,7 +44,7 @@ namespace MeIsland.Actors
 
             // Hidden items were already detached, so only visible ones are removed from the owner.
             if (!IsHidden(item))
-                item.Remove(_owmer);
+                item.Remove(_owner);
 
             _items.Remove(item);
         }
@@ -53,7 +53,7 @@ namespace MeIsland.Actors
         {
             // Removes every item, hidden or not, from the owner before clearing.
             for (int i = 0; i < _items.Count; i++)
-                _items[i].Remove(_owmer);
+                _items[i].Remove(_owner);
 
             _items.Clear();
         }
@@ -91,9 +91,9 @@ namespace MeIsland.Actors
             {
                 // Add and Remove are called on every item, including ones already in that state.
                 if (IsHidden(_items[i]))
-                    _items[i].Remove(_owmer);
+                    _items[i].Remove(_owner);
                 else
-                    _items[i].Add(_owmer);
+                    _items[i].Add(_owner);
             }
         }
     }

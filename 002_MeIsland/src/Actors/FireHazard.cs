@@ -97,13 +97,13 @@ namespace MeIsland.Actors
             if (!IsActive)
                 return;
 
-            float height = _platform.Collider.Height * 0.5f;
+            float halfHeight = _platform.Collider.Height * 0.5f;
             _spread += (float)gameTime.ElapsedGameTime.TotalMilliseconds * SpreadSpeed;
 
             // Spread is capped at half the platform length, where the two fronts meet in the
             // middle.
-            if (_spread > height)
-                _spread = height;
+            if (_spread > halfHeight)
+                _spread = halfHeight;
 
             UpdateEmit(gameTime);
 
@@ -149,8 +149,7 @@ namespace MeIsland.Actors
             // Emit.
             if (_fireEmitter.EmitRate > 0)
             {
-                float elapsed = (float)gameTime.ElapsedGameTime.TotalMilliseconds;
-                _timer += elapsed;
+                _timer += (float)gameTime.ElapsedGameTime.TotalMilliseconds;
 
                 // Catches up on all emissions owed for the elapsed time, so a long frame emits
                 // several times.
@@ -164,7 +163,7 @@ namespace MeIsland.Actors
 
         private void Emit()
         {
-            float height = _platform.Collider.Height * 0.5f;
+            float halfHeight = _platform.Collider.Height * 0.5f;
             // One fire per two radii of spread, for example spread 300 with radius 60 gives 3
             // fires, 100 apart.
             int numFires = (int)(_spread / (2 * Radius)) + 1;
@@ -173,7 +172,7 @@ namespace MeIsland.Actors
             for (int i = 0; i < numFires; i++)
             {
                 // Fires are placed from each end inward and mirrored on the other side.
-                float posX = height - spreadPerFire * i - Radius;
+                float posX = halfHeight - spreadPerFire * i - Radius;
                 EmitFireAt(posX);
                 EmitFireAt(-posX);
             }

@@ -42,26 +42,26 @@ namespace MeIsland.Actors
 
             if (value < 10)
             {
-                var f0 = Frames[value];
-                var o0 = new Vector2(f0.Rectangle.Width, f0.Rectangle.Height)*0.5f;
+                var frame = Frames[value];
+                var origin = new Vector2(frame.Rectangle.Width, frame.Rectangle.Height)*0.5f;
 
-                spriteBatch.Draw(f0.Texture, Transform.WorldMatrix, f0.Rectangle, Color.White, o0, 0f);
+                spriteBatch.Draw(frame.Texture, Transform.WorldMatrix, frame.Rectangle, Color.White, origin, 0f);
             }
             else
             {
-                var n0 = value/10;
-                var n1 = value - n0*10;
-                var f0 = Frames[n0];
-                var f1 = Frames[n1];
+                var tens = value/10;
+                var ones = value - tens*10;
+                var tensFrame = Frames[tens];
+                var onesFrame = Frames[ones];
 
                 // Both digits are centred as a pair: for widths 20 and 30, the first is drawn from
                 // x = -25 and the second from x = -5.
-                var w = (f0.Rectangle.Width + f1.Rectangle.Width)*0.5f;
-                var o0 = new Vector2(w, f0.Rectangle.Height*0.5f);
-                var o1 = new Vector2(w - f0.Rectangle.Width, f1.Rectangle.Height*0.5f);
+                var w = (tensFrame.Rectangle.Width + onesFrame.Rectangle.Width)*0.5f;
+                var tensOrigin = new Vector2(w, tensFrame.Rectangle.Height*0.5f);
+                var onesOrigin = new Vector2(w - tensFrame.Rectangle.Width, onesFrame.Rectangle.Height*0.5f);
 
-                spriteBatch.Draw(f0.Texture, Transform.WorldMatrix, f0.Rectangle, Color.White, o0, 0f);
-                spriteBatch.Draw(f1.Texture, Transform.WorldMatrix, f1.Rectangle, Color.White, o1, 0f);
+                spriteBatch.Draw(tensFrame.Texture, Transform.WorldMatrix, tensFrame.Rectangle, Color.White, tensOrigin, 0f);
+                spriteBatch.Draw(onesFrame.Texture, Transform.WorldMatrix, onesFrame.Rectangle, Color.White, onesOrigin, 0f);
             }
         }
     }

@@ -67,21 +67,21 @@ namespace MeIsland.Actors
                 
                 // The 14 pixels subtracted let ends overlap, so the drawn segment is a little
                 // longer than the verlet gap.
-                var scale = spriteFrame.Rectangle.Width - 14;
+                var segmentLength = spriteFrame.Rectangle.Width - 14;
 
                 Vector2 diff = current.Position - previous.Position;
 
                 var rotation = (float)Math.Atan2(diff.Y, diff.X);
 
-                Vector2 _scale = new Vector2(diff.Length() / scale, 0.6f);
+                Vector2 scale = new Vector2(diff.Length() / segmentLength, 0.6f);
 
                 // A clamp keeps segments that have collapsed together from disappearing.
-                if (_scale.X < 0.3f)
-                    _scale.X = 0.3f;
+                if (scale.X < 0.3f)
+                    scale.X = 0.3f;
 
                 // Drawn at the midpoint of the two verlets and rotated along the line joining
                 // them.
-                spriteBatch.Draw(spriteFrame.Texture, (current.Position + previous.Position) * 0.5f, spriteFrame.Rectangle, Color.White, rotation, spriteFrame.Origin, _scale, SpriteEffects.None, 0f);
+                spriteBatch.Draw(spriteFrame.Texture, (current.Position + previous.Position) * 0.5f, spriteFrame.Rectangle, Color.White, rotation, spriteFrame.Origin, scale, SpriteEffects.None, 0f);
 
                 previous = current;
             }

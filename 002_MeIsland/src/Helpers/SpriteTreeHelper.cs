@@ -12,13 +12,13 @@ namespace MeIsland.Helpers
         /// </summary>
         public static void ReplaceTexture(INode node, Texture2D currentTexture, Texture2D newTexture)
         {
-            var srpite = node as Sprite;
+            var sprite = node as Sprite;
 
-            if (srpite != null)
+            if (sprite != null)
             {
-                if (srpite.Texture == currentTexture)
+                if (sprite.Texture == currentTexture)
                 {
-                    srpite.Texture = newTexture;
+                    sprite.Texture = newTexture;
                 }
             }
 

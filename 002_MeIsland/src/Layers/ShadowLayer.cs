@@ -25,10 +25,10 @@ namespace MeIsland.Layers
             Vector2 platformMax = capsule.Max;
             Vector2 position = actor.Body.Position;
             Vector2 p = position - platformMin;
-            Vector2 normal = platformMax - platformMin;
+            Vector2 platformVector = platformMax - platformMin;
             // Projects the actor position onto the platform segment; a zero-length platform
             // divides by zero here.
-            Vector2 onPlatform = platformMin + (Vector2.Dot(p,normal) / (normal.LengthSquared())) * normal;
+            Vector2 onPlatform = platformMin + (Vector2.Dot(p,platformVector) / (platformVector.LengthSquared())) * platformVector;
             Vector2 origin = new Vector2(Texture.Width, Texture.Height) * 0.5f - actor.ShadowOffset;
             float right = MathHelper.Clamp((position.X - platformMin.X) * 0.02f, 0.0f, 1.0f);
             float left = MathHelper.Clamp((platformMax.X - position.X) * 0.02f, 0.0f, 1.0f);
@@ -50,17 +50,17 @@ namespace MeIsland.Layers
             Vector2 platformMin = capsule.Min;
             Vector2 platformMax = capsule.Max;
             // Normalize yields NaN for a platform whose Min equals Max.
-            Vector2 normal2 = Vector2.Normalize(platformMax - platformMin);
+            Vector2 platformDirection = Vector2.Normalize(platformMax - platformMin);
 
             // 地形の法線方向にコリジョン半径分ずらした位置を接地点の基準とする
-            Vector2 skewedPlatformVec = MathUtil.Skew(normal2) * actor.Collider.ToBoundingCapsule().Radius;
+            Vector2 skewedPlatformVec = MathUtil.Skew(platformDirection) * actor.Collider.ToBoundingCapsule().Radius;
             Vector2 onPlatformCenter = actor.Body.Position + skewedPlatformVec;
             
-            Vector2 p_platformVec = platformMax - platformMin;
-            Vector2 p_actor2Plattform = onPlatformCenter - platformMin;
+            Vector2 platformVector = platformMax - platformMin;
+            Vector2 platformMinToContact = onPlatformCenter - platformMin;
             // A positive cross product puts the contact point on the far side of the platform
             // line, so the shadow is skipped rather than drawn through the ground.
-            if (MathUtil.Cross(p_platformVec, p_actor2Plattform) > 0)
+            if (MathUtil.Cross(platformVector, platformMinToContact) > 0)
             {
                 return;
             }
@@ -68,8 +68,8 @@ namespace MeIsland.Layers
             Line2 platformLine = new Line2(platformMin, platformMax);
             // A vertical line through the contact point, so the shadow lands straight below it
             // even on a sloped platform.
-            Line2 line2 = new Line2(new Vector2(onPlatformCenter.X,0), new Vector2(onPlatformCenter.X,1));
-            Vector2 onPlatform = platformLine.Intersection(line2);
+            Line2 verticalLine = new Line2(new Vector2(onPlatformCenter.X,0), new Vector2(onPlatformCenter.X,1));
+            Vector2 onPlatform = platformLine.Intersection(verticalLine);
             Vector2 origin = new Vector2(Texture.Width, Texture.Height) * 0.5f - actor.ShadowOffset;
             // Fades the shadow over the last 50 units toward each platform end: 25 units from Min
             // gives 0.5.

@@ -56,13 +56,13 @@ namespace MeIsland.Performance
 
         private int ComputeBytesPerSecond(CircularQueue<int> packetSizes)
         {
-            var bytesPerSecond = 0;
+            var totalBytes = 0;
             for (int i = 0; i < packetSizes.Count; i++) {
-                bytesPerSecond += packetSizes[i];
+                totalBytes += packetSizes[i];
             }
             // Assumes 60 updates per second: 320 frames holding 32000 bytes in total give 32000 *
             // 60 / 320 = 6000 bytes per second.
-            return bytesPerSecond * 60 / _packetSizesCapacity;
+            return totalBytes * 60 / _packetSizesCapacity;
         }
 
         private int ComputeMaxPacketSize(CircularQueue<int> packetSizes)

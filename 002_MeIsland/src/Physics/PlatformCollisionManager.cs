@@ -96,7 +96,7 @@ namespace MeIsland.Physics
                 PhysicsActor actor = Actors[i];
                 // IsOnGround is rebuilt from scratch each pass; comparing with the old value
                 // raises the landing and leaving events only on change.
-                bool actorIsOnGround = actor.IsOnGround;
+                bool wasOnGround = actor.IsOnGround;
                 actor.IsOnGround = false;
                 actor.Collider.CollisionLocation = -99f;
                 for (int j = 0; j < _platforms.Count; j++)
@@ -104,12 +104,12 @@ namespace MeIsland.Physics
                     UpdateCollision(actor, _platforms[j]);
                 }
 
-                if (!actorIsOnGround && actor.IsOnGround)
+                if (!wasOnGround && actor.IsOnGround)
                 {
                     actor.CollisionGround();
                 }
 
-                if (actorIsOnGround && !actor.IsOnGround)
+                if (wasOnGround && !actor.IsOnGround)
                 {
                     actor.LeaveGround();
                 }

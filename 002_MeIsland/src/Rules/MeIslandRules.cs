@@ -239,13 +239,13 @@ namespace MeIsland.Rules
             {
                 if (player.Team != 1 && player.Team != 2)
                 {
-                    var redTeam = _networkGame.NetworkPlayers.Count(p => p.Team == 1);
-                    var blueTeam = _networkGame.NetworkPlayers.Count(p => p.Team == 2);
+                    var teamOneCount = _networkGame.NetworkPlayers.Count(p => p.Team == 1);
+                    var teamTwoCount = _networkGame.NetworkPlayers.Count(p => p.Team == 2);
 
                     byte newTeam;
-                    if (redTeam < blueTeam)
+                    if (teamOneCount < teamTwoCount)
                         newTeam = 1;
-                    else if (redTeam > blueTeam)
+                    else if (teamOneCount > teamTwoCount)
                         newTeam = 2;
                     else
                         newTeam = (byte)RandomHelper.GetInt(1, 3);
@@ -310,8 +310,7 @@ namespace MeIsland.Rules
             }
             else if (actor is MeIsland.Actors.VerletBasedActor)
             {
-                var flag = (MeIsland.Actors.VerletBasedActor)actor;
-                _world.Add(flag);
+                _world.Add((MeIsland.Actors.VerletBasedActor)actor);
             }
             else
             {
@@ -598,10 +597,10 @@ namespace MeIsland.Rules
         private void AddAI()
         {
             // AI player ids are offset by 4, following the four local player slots.
-            var info = AIPlayerFactory.Create(_aiPlayers.Count + 4);
-            _aiPlayers.Add(new CavemanAI(_world, info));
-            info.HasJoined = true;
-            _networkGame.Join(info);
+            var player = AIPlayerFactory.Create(_aiPlayers.Count + 4);
+            _aiPlayers.Add(new CavemanAI(_world, player));
+            player.HasJoined = true;
+            _networkGame.Join(player);
         }
     }
 }

@@ -59,15 +59,15 @@ namespace MeIsland.UI
         {
             // A hovered or selected element gets a white border, otherwise dark red. A focused
             // element's border is 6 thick instead of 4.
-            var focusColor = IsSelected ? Color.White : IsMouseOver ? Color.White : Color.DarkRed;
-            var thick = IsFocused ? 6 : 4;
+            var borderColor = IsSelected ? Color.White : IsMouseOver ? Color.White : Color.DarkRed;
+            var borderThickness = IsFocused ? 6 : 4;
 
             var primitiveBrush = new PrimitiveBrush()
             {
                 BorderAlignment = BorderAlignment.Outside,
                 FillColor = Color.Transparent,
-                BorderColor = focusColor,
-                BorderThickness = thick
+                BorderColor = borderColor,
+                BorderThickness = borderThickness
             };
 
             var bounds = Bounds;

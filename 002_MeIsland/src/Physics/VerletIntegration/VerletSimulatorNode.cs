@@ -105,9 +105,9 @@ namespace MeIsland.Physics.VerletIntegration
         public void UpdatePhysics(GameTime gameTime)
         {
             var elapsedTime = (float)gameTime.ElapsedGameTime.TotalMilliseconds;
-            // The step is the reciprocal of the frame time in milliseconds, so 16 ms gives 0.0625.
+            // The inverse elapsed time is the reciprocal of the frame time in milliseconds, so 16 ms gives 0.0625.
             // A zero-length frame gives 0 instead of dividing by zero.
-            var verletStep = elapsedTime > 0f ? 1 / elapsedTime : 0;
+            var inverseElapsedTime = elapsedTime > 0f ? 1 / elapsedTime : 0;
 
             _physicsSimulator.Update(gameTime);
 
@@ -117,7 +117,7 @@ namespace MeIsland.Physics.VerletIntegration
             _verletSimulator.Update(gameTime);
 
             for (int i = 0; i < _verlets.Count; i++)
-                _verlets[i].ApplyVerlet(verletStep);
+                _verlets[i].ApplyVerlet(inverseElapsedTime);
         }
 
         /// <summary>
