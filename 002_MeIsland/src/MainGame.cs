@@ -149,11 +149,9 @@ namespace MeIsland
             XnaSpriteBatch = _xnaSpriteBatch = new XnaSpriteBatch(GraphicsDevice);
             PrimitiveBatch = new PrimitiveBatch(GraphicsDevice, Services);
 
-            var sceneInput = new XmlSerializer<SceneInput>();
-            SceneInput = sceneInput.Load(FileHelper.CleanPath(@"Content\Input\SceneInput.xml"));
+            SceneInput = new XmlSerializer<SceneInput>().Load(FileHelper.CleanPath(@"Content\Input\SceneInput.xml"));
 
-            var menuInput = new XmlSerializer<MenuInput>();
-            MenuInput = menuInput.Load(FileHelper.CleanPath(@"Content\Input\MenuInput.xml"));
+            MenuInput = new XmlSerializer<MenuInput>().Load(FileHelper.CleanPath(@"Content\Input\MenuInput.xml"));
 
             Globals.Font = ContentManager.Load<SpriteFont>("Fonts/JlDuckabushCaps28");
             Globals.FontScale = 0.54f;

@@ -710,8 +710,7 @@ namespace MeIsland.Actors
 			// Must match WriteUpdate field for field. The optional fields (ControlFactor,
 			// platform, IsSwimming, JetPack) are read only under the flags just decoded, in the
 			// same order they were written.
-			bool cf = im.ReadBoolean();
-			if (cf)
+			if (im.ReadBoolean())
 			{
 				ControlFactor = im.ReadSingle();
 			}
@@ -790,8 +789,7 @@ namespace MeIsland.Actors
 			Vector2 deltaRot = Vector2.Normalize(MathUtil.Skew(-delta)) * thisRadius;
 			// Same raised start as in ComputeGroundPositionFactor, then moved along the platform
 			// by the factor. A factor of 0.5 lands halfway between the ends.
-			Vector2 toret = bc.Min + deltaRot + delta * groundPositionFactor;
-			return toret;
+			return bc.Min + deltaRot + delta * groundPositionFactor;
 		}
 
         public override void Destroyed()

@@ -70,8 +70,6 @@ namespace MeIsland.Actors
             // cavemen.
             if (IsOnGround && (b.Actor is Caveman))
             {
-                var caveman = (Caveman)b.Actor;
-
                 // Removal goes through the network game so every peer drops the gem.
                 NetworkGame.Destroy(this);
             }

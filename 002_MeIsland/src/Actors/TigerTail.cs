@@ -89,7 +89,7 @@ namespace MeIsland.Actors
             // gravity, in place of the platform capsule.
             if (_owner.Player == null)
             {
-                float ground = ((Node)_owner).Transform.WorldPosition.Y + 75f;
+                float ground = _owner.Transform.WorldPosition.Y + 75f;
                 BoundingCapsule2 capsule = new BoundingCapsule2(new Vector2(-1000, ground), new Vector2(1000, ground), 10f);
                 VerletSimulators[0].PhysicsSimulator.Gravity = new Vector2(0.3f, 1.2f);
 

@@ -15,7 +15,7 @@ namespace MeIsland.Common
         public static Vector2 GetPosition(this MouseState ms, ResolutionManager resolutionManager)
         {
             Viewport viewport = resolutionManager.DisplayViewport;
-            return Vector2.Transform((Vector2)ms.GetPosition() - new Vector2(viewport.X, viewport.Y), Matrix.Invert(resolutionManager.TransformMatrix));
+            return Vector2.Transform(ms.GetPosition() - new Vector2(viewport.X, viewport.Y), Matrix.Invert(resolutionManager.TransformMatrix));
         }
 
         public static void SetPosition(Vector2 position, ResolutionManager resolutionManager)

@@ -13,8 +13,7 @@ namespace MeIsland.Helpers
         {
             var type = obj.GetType();
             var fieldInfo = type.GetField(fieldName, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
-            var value = fieldInfo.GetValue(obj);
-            return (T)value;
+            return (T)fieldInfo.GetValue(obj);
         }
     }
 }

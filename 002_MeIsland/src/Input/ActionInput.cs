@@ -182,7 +182,7 @@ namespace MeIsland.Input
         {
             for (int i = 0; i < gamePad.Length; i++)
             {
-                if ((gamePadState.IsButtonDown(gamePad[i])))
+                if (gamePadState.IsButtonDown(gamePad[i]))
                     return true;
             }
             return false;

@@ -264,8 +264,7 @@ namespace MeIsland.Rules {
                 _world.Add(actor);
             }
             else if (actor is VerletBasedActor) {
-                VerletBasedActor verletBasedActor = (VerletBasedActor) actor;
-                _world.Add(verletBasedActor);
+                _world.Add((VerletBasedActor) actor);
             }
             else {
                 actor.Platform = _world.Platforms[0];

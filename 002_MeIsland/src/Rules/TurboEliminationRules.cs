@@ -297,8 +297,7 @@ namespace MeIsland.Rules
             }
             else if (actor is VerletBasedActor)
             {
-                var va = (VerletBasedActor)actor;
-                _world.Add(va);
+                _world.Add((VerletBasedActor)actor);
             }
             else
             {
@@ -748,7 +747,7 @@ namespace MeIsland.Rules
             var scale = 0.5f;
             var text = "GET READY...";
             // At the parked value of 5, and at 4, "GET READY..." is kept.
-            if (_dropInAllowedCountDown < 4)
+            if (_dropInAllowedCountDown < _dropInAllowedCountDownMax)
                 text = _dropInAllowedCountDown.ToString();
             if (_dropInAllowedCountDown == 0)
                 text = "GO!";

@@ -57,7 +57,6 @@ namespace MeIsland.Scenes
         public override void Update(GameTime gameTime)
         {
             var mouseState = Mouse.GetState();
-            var keyboardState = Keyboard.GetState();
 
             // The mouse position goes through the resolution manager so it matches the scaled
             // drawing space used for the cursor below.

@@ -32,7 +32,6 @@ namespace MeIsland.Scenes
         private readonly string _versionString;
         private readonly Color _fontShadow = new Color(0, 0, 0, 150);
         private readonly string _arrowChar = ((char) 127).ToString();
-        private readonly List<UIElement> uiElements = new List<UIElement>();
 
         private Vector2 _mousePosition;
 

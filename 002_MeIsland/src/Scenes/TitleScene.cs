@@ -109,9 +109,7 @@ namespace MeIsland.Scenes
             // plays once per entry, not every frame while hovering.
             for (var i = 0; i < _buttons.Count; i++)
             {
-                var button = _buttons[i];
-
-                if (button.DidMouseEnter)
+                if (_buttons[i].DidMouseEnter)
                 {
                     MainGame.Instance.SoundManager.PlayCue("menu_move");
                 }

@@ -125,8 +125,7 @@ namespace MeIsland.Worlds
 
 			if(actor is Caveman)
             {
-				var caveman = (Caveman)actor;
-				_cavemen.Add(caveman);
+				_cavemen.Add((Caveman)actor);
             }
 
 			// Actor layer
@@ -161,8 +160,7 @@ namespace MeIsland.Worlds
 
 			if (actor is Caveman)
 			{
-				var caveman = (Caveman)actor;
-				_cavemen.Remove(caveman);
+				_cavemen.Remove((Caveman)actor);
 			}
 
 			// Actor layer

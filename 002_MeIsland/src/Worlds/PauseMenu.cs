@@ -405,16 +405,12 @@ namespace MeIsland.Worlds
 		/// </summary>
 		string GetMyIP()
 		{
-			string localIP;
-			IPHostEntry host;
-
-			host = Dns.GetHostEntry(Dns.GetHostName());
+			IPHostEntry host = Dns.GetHostEntry(Dns.GetHostName());
 			foreach (IPAddress ip in host.AddressList)
 			{
 				if (ip.AddressFamily == AddressFamily.InterNetwork)
 				{
-					localIP = ip.ToString();
-					return localIP;
+					return ip.ToString();
 				}
 			}
 			return string.Empty;

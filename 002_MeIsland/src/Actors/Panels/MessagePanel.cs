@@ -50,9 +50,7 @@ namespace MeIsland.Actors.Panels
             {
                 Message message = Messages[i];
 
-                var result = message.Timer.Tick(gameTime);
-
-                if (result)
+                if (message.Timer.Tick(gameTime))
                 {
                     // Stepping the index back after the removal keeps the next message from being
                     // skipped.

@@ -5,7 +5,6 @@ using Bismuth.Framework;
 using Bismuth.Framework.Sprites;
 using Bismuth.Framework.Net;
 using Microsoft.Xna.Framework;
-using Microsoft.Xna.Framework.Content;
 using Microsoft.Xna.Framework.Graphics;
 using MeIsland.Net;
 using Bismuth.Framework.SceneGraph;
@@ -38,7 +37,7 @@ namespace MeIsland.Actors.Panels
         public void LoadContent()
         {
             // Indexed by team number in Draw, so every team number in play needs a frame.
-            _teamColors = ((ContentManager)_game.ContentManager).Load<SpriteFrame[]>(@"SpriteSheets/TeamColors");
+            _teamColors = _game.ContentManager.Load<SpriteFrame[]>(@"SpriteSheets/TeamColors");
         }
 
         public TeamInfo GetTeamFor(NetworkPlayer player)

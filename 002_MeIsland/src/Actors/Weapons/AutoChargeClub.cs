@@ -3,14 +3,12 @@ using Bismuth.Framework.Animations;
 using Bismuth.Framework.Content;
 using Bismuth.Framework.Net;
 using Bismuth.Framework.Primitives;
+using Bismuth.Framework.SceneGraph;
 using MeIsland.Animations;
 using MeIsland.Input;
 using MeIsland.Net;
 using MeIsland.Physics.Colliders;
 using Microsoft.Xna.Framework;
-using ILoadContent = Bismuth.Framework.Content.ILoadContent;
-using INode = Bismuth.Framework.SceneGraph.INode;
-using Node = Bismuth.Framework.SceneGraph.Node;
 
 namespace MeIsland.Actors.Weapons
 {

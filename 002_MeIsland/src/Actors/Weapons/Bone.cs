@@ -179,9 +179,7 @@ namespace MeIsland.Actors.Weapons
                             var maxL = _vectorMax.Transform.WorldPosition - Transform.WorldPosition;
                             // Power is a 0..1 blend, so 0.5 gives the midpoint, about (400,-400)
                             // in owner space before rotation.
-                            var l = minL * (1f - d) + maxL * (d);
-                            
-                            physicsActor.Body.Velocity = l;
+                            physicsActor.Body.Velocity = minL * (1f - d) + maxL * d;
 
                             if (p != null)
                             {

@@ -425,9 +425,7 @@ namespace MeIsland.Actors.Weapons
 
                             Vector2 vectorMin = _vectorMin.Transform.WorldPosition - Transform.WorldPosition;
                             Vector2 vectorMax = _vectorMax.Transform.WorldPosition - Transform.WorldPosition;
-                            Vector2 vector = vectorMin * (1 - p) + vectorMax * p;
-
-                            physicsActor.Body.Velocity = vector;
+                            physicsActor.Body.Velocity = vectorMin * (1 - p) + vectorMax * p;
 
                             if (caveman != null)
                             {

@@ -40,7 +40,7 @@ namespace MeIsland.Physics.VerletIntegration
                 var verlet2 = verlets[i].Verlet;
                 var vector = verlet2.Position - verlet.Position;
                 // Adds a quarter turn so the sprite's vertical axis lies along the segment.
-                float rotation = (float)System.Math.Atan2(vector.Y, vector.X) + 1.5707964f;
+                float rotation = (float)System.Math.Atan2(vector.Y, vector.X) + MathHelper.PiOver2;
                 // Stretches the sprite to the segment length; a segment twice segmentLength uses
                 // scale Y of 2.
                 var scale = new Vector2(0.5f, vector.Length() / segmentLength);
